@@ -32,7 +32,7 @@ using System.Data.SQLite;
 using System.Management;
 using System.Web;
 using cl;
-using PersonList;
+using static NewWriter.PersonList;
 namespace NewWriter
 {
     public partial class MainWindow : Window
@@ -1035,12 +1035,11 @@ namespace NewWriter
             {
             }
         }
-        public class DgTiaoZhanContent
-        {
-            public int Id { get; set; }
-            public string Question { get; set; }
-            public string Answer { get; set; }
-        }
-
+    }
+    public class TiaoZhanItem
+    {
+        public int Id { get; set; }
+        public string Question { get; set; }
+        public string Answer { get; set; }
     }
 }
