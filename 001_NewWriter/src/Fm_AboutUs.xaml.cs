@@ -1,12 +1,20 @@
-// PLACEHOLDER: replaced by the real window/page with its XAML.
+using System.Reflection;
 using System.Windows;
-using System.Windows.Controls;
+
+
 namespace NewWriter
 {
+    /// <summary>
+    /// 关于我们：程序名称、版本和网站地址
+    /// </summary>
     public partial class Fm_AboutUs : Window
     {
-        public MainWindow ParentWindow { get; set; }
-        public void RefreshContent(string s) { }
-        public void getHelpWord() { }
+        public Fm_AboutUs()
+        {
+            InitializeComponent();
+
+            TbVersion.Text = "版本：" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            TbWebUrl.Text = "网址：" + UrlUtil.WebUrl;
+        }
     }
 }

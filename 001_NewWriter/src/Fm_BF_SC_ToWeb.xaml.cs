@@ -83,7 +83,7 @@ namespace NewWriter
                 WebClient UserWebClient = new WebClient();
                 UserWebClient.Credentials = CredentialCache.DefaultCredentials;
 
-                string pollData = "content=" + strSucaiItems+"&user_id="+UserUtil.longUserId.ToString() + "&title=" + strTitle;
+                string pollData = "content=" + HttpUtility.UrlEncode(strSucaiItems)+"&user_id="+UserUtil.longUserId.ToString() + "&title=" + HttpUtility.UrlEncode(strTitle);
                 pollData += "&mac=" + SecretUtil.GetMachineCode();
                 UserWebClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                 Byte[] pdata = Encoding.UTF8.GetBytes(pollData);

@@ -153,17 +153,72 @@ namespace NewWriter
 
 
 
+        /// <summary>
+        /// A visitor sees the login page in every tab that needs an account. Safe to call
+        /// repeatedly: the pages are created once and put in a frame only when not already there.
+        /// </summary>
         public void BindNoLoginInfo()
         {
+            if (page_NoLogin_WebSucai == null) { page_NoLogin_WebSucai = new Page_NoLogin { ParentWindow = this }; }
+            if (page_NoLogin_TiaoZhan == null) { page_NoLogin_TiaoZhan = new Page_NoLogin { ParentWindow = this }; }
+            if (page_NoLogin_WorkList == null) { page_NoLogin_WorkList = new Page_NoLogin { ParentWindow = this }; }
+            if (page_NoLogin_Voice == null) { page_NoLogin_Voice = new Page_NoLogin { ParentWindow = this }; }
+            if (page_NoLogin_Wps == null) { page_NoLogin_Wps = new Page_NoLogin { ParentWindow = this }; }
+            if (page_NoLogin_GeShi == null) { page_NoLogin_GeShi = new Page_NoLogin { ParentWindow = this }; }
+            countWeb = BindGatePage(FrameWeb, page_NoLogin_WebSucai, countWeb);
+            countTiaoZhan = BindGatePage(FrameTiaoZhan, page_NoLogin_TiaoZhan, countTiaoZhan);
+            countWorklist = BindGatePage(FrameWorkList, page_NoLogin_WorkList, countWorklist);
+            countVoice = BindGatePage(FrameVoice, page_NoLogin_Voice, countVoice);
+            countWps = BindGatePage(FrameWps, page_NoLogin_Wps, countWps);
+            countGeShi = BindGatePage(FrameGeShi, page_NoLogin_GeShi, countGeShi);
         }
 
+        /// <summary>
+        /// A logged-in non-member sees the upgrade page in the member tabs and the real pages in
+        /// 公文条约 and 工作清单.
+        /// </summary>
         public void BindNoVipInfo()
         {
+            if (page_NoVip_WebSucai == null) { page_NoVip_WebSucai = new Page_NoVip { ParentWindow = this }; }
+            if (page_NoVip_Voice == null) { page_NoVip_Voice = new Page_NoVip { ParentWindow = this }; }
+            if (page_NoVip_Wps == null) { page_NoVip_Wps = new Page_NoVip { ParentWindow = this }; }
+            if (page_NoVip_GeShi == null) { page_NoVip_GeShi = new Page_NoVip { ParentWindow = this }; }
+            countWeb = BindGatePage(FrameWeb, page_NoVip_WebSucai, countWeb);
+            countTiaoZhan = BindGatePage(FrameTiaoZhan, null, countTiaoZhan);
+            countWorklist = BindGatePage(FrameWorkList, null, countWorklist);
+            countVoice = BindGatePage(FrameVoice, page_NoVip_Voice, countVoice);
+            countWps = BindGatePage(FrameWps, page_NoVip_Wps, countWps);
+            countGeShi = BindGatePage(FrameGeShi, page_NoVip_GeShi, countGeShi);
         }
 
+        /// <summary>
+        /// A member sees the real pages everywhere.
+        /// </summary>
         public void BindVipInfo()
         {
+            countWeb = BindGatePage(FrameWeb, null, countWeb);
+            countTiaoZhan = BindGatePage(FrameTiaoZhan, null, countTiaoZhan);
+            countWorklist = BindGatePage(FrameWorkList, null, countWorklist);
+            countVoice = BindGatePage(FrameVoice, null, countVoice);
+            countWps = BindGatePage(FrameWps, null, countWps);
+            countGeShi = BindGatePage(FrameGeShi, null, countGeShi);
+        }
 
+        /// <summary>
+        /// Returns the frame's new count. With a gate page, it is put in the frame unless already
+        /// there, and the count stays above 0 so refreshContentPanel leaves it. With null, a frame
+        /// still showing a gate page gets 0, so the next refreshContentPanel puts the real page in;
+        /// a frame already showing its real page keeps its count and is not navigated again.
+        /// </summary>
+        private int BindGatePage(Frame frame, Page gatePage, int count)
+        {
+            if (gatePage != null)
+            {
+                if (frame.Content != gatePage) { frame.Content = gatePage; }
+                return 1;
+            }
+            if (frame.Content is Page_NoLogin || frame.Content is Page_NoVip) { return 0; }
+            return count;
         }
 
         /// <summary>
@@ -919,6 +974,7 @@ namespace NewWriter
             if (fm_BF_FW_FromLocal == null || fm_BF_FW_FromLocal.IsLoaded == false)
             {
                 fm_BF_FW_FromLocal = new Fm_BF_FW_FromLocal();
+                fm_BF_FW_FromLocal.ParentWindow = this;
                 fm_BF_FW_FromLocal.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 fm_BF_FW_FromLocal.Show();
             }
@@ -940,6 +996,7 @@ namespace NewWriter
                 if (fm_BF_FW_FromOther == null || fm_BF_FW_FromOther.IsLoaded == false)
                 {
                     fm_BF_FW_FromOther = new Fm_BF_FW_FromOther();
+                    fm_BF_FW_FromOther.ParentWindow = this;
                     fm_BF_FW_FromOther.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     fm_BF_FW_FromOther.Show();
                 }

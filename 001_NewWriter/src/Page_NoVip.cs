@@ -32,6 +32,17 @@ namespace NewWriter
             BgWorker_GetWebInfo.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted_GetWebInfo);
         }
 
+        /// <summary>
+        /// Starts the upgrade poll whenever the page is shown, unless it is still running.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!BgWorker_GetWebInfo.IsBusy)
+            {
+                BgWorker_GetWebInfo.RunWorkerAsync();
+            }
+        }
+
         //----------------------GetWebInfo--------------
         private void DoWork_Handler_GetWebInfo(object sender, DoWorkEventArgs args)
         {
