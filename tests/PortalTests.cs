@@ -101,10 +101,30 @@ namespace NewWriter.Tests
             Assert.Equal("200000006", Login("lijun88@example.com", "lj888888").ReturnCode);
             Assert.False(UserUtil.HasLogin());
 
-            // Fm_Login's 200000006 case opens the unlock page for UserUtil.strEmail.
-            UserUtil.strEmail = "lijun88@example.com";
-            new WebClient().DownloadData(UrlUtil.strUnLockPcUrl());
+            // Fm_Login's 200000006 case opens the unlock page for UserUtil.strEmail, empty for a visitor.
+            Assert.Contains("name=\"pwd\"", Page(UrlUtil.strUnLockPcUrl()));
+
+            // The form sent back: a wrong password shows it again and keeps the binding.
+            string strUnlock = UrlUtil.WebUrl + "unlock.php?email=" + HttpUtility.UrlEncode("lijun88@example.com") + "&pwd=";
+            string strWrong = Page(strUnlock + "wrong123");
+            Assert.Contains("密码错误", strWrong);
+            Assert.Contains("name=\"pwd\"", strWrong);
+            Assert.Equal("200000006", Login("lijun88@example.com", "lj888888").ReturnCode);
+
+            Assert.Contains("已解除电脑绑定", Page(strUnlock + "lj888888"));
             Assert.Equal("6666", Login("lijun88@example.com", "lj888888").ReturnCode);
+        }
+
+        private static string Page(string strUrl)
+        {
+            return Encoding.UTF8.GetString(new WebClient().DownloadData(strUrl));
+        }
+
+        [Fact]
+        public void LoginWindowLinks_FindPwdAndRegister_AreServedPages()
+        {
+            Assert.Contains("<h1>找回密码</h1>", Page(UrlUtil.strFindPwdUrl()));
+            Assert.Contains("<h1>注册</h1>", Page(UrlUtil.strRegisterUrl()));
         }
 
         [Fact]

@@ -149,7 +149,8 @@ namespace NewWriter
                     { 
                     
                     }
-                    MessageTipsUtil.Show("升级成功", 1000);
+                    this.LbStatus.Content = strReturn;
+                    MessageTipsUtil.Show(strReturn, 1000);
                 }
                 catch (Exception ex)
                 {

@@ -244,12 +244,12 @@ namespace NewWriter
 
         private void BtFindPwd_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://www.gongwen-portal.example/findpwd.php");
+            Process.Start(UrlUtil.strFindPwdUrl());
         }
 
         private void BtRegister_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://www.gongwen-portal.example/register.php");
+            Process.Start(UrlUtil.strRegisterUrl());
         }
 
         private void tbEmail_TextChanged(object sender, TextChangedEventArgs e)

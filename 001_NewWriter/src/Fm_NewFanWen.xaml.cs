@@ -195,6 +195,7 @@ namespace NewWriter
                                    new string[] { title, text, content_rtf_silverlight, strMd5, UserUtil.longUserId.ToString(), DateTime.Now.ToLocalTime().ToString("s") }
                                 );
                 sh.CloseConnection();
+                this.totalInsert++;
 
 
                 //清空数据，添加下一篇

@@ -57,8 +57,8 @@ namespace NewWriter
         /// </summary>
         private int intIsDone = 0;
         /// <summary>
-        /// Id of the current task. The detail, save and tick workers read this field when they run,
-        /// not when they are started, so a later click can change which row they touch.
+        /// Id of the task whose detail is shown. The detail and save workers read this field when
+        /// they run, not when they are started; the tick worker gets its row as its argument.
         /// </summary>
         private long longListId = 0;
 
@@ -313,7 +313,7 @@ namespace NewWriter
             try
             {
                 CheckBox cb = sender as CheckBox;
-                this.longListId = long.Parse(cb.Tag.ToString());
+                long longCheckedId = long.Parse(cb.Tag.ToString());
 
                 WorkListUtil item = new WorkListUtil();
                 int intDel = 0;
@@ -335,7 +335,7 @@ namespace NewWriter
                    
                     item = p;
 
-                    if (longListId == p.Id)
+                    if (longCheckedId == p.Id)
                     {
                         //要移动的项
                         break;
@@ -371,7 +371,7 @@ namespace NewWriter
                     this.WorkList_BgWorker_CheckChange.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_CheckChanged);
                 }
 
-                WorkList_BgWorker_CheckChange.RunWorkerAsync();
+                WorkList_BgWorker_CheckChange.RunWorkerAsync(longCheckedId);
 
 
                // A row taken from the top scrolls the column home; otherwise the row that was
@@ -406,7 +406,7 @@ namespace NewWriter
             try
             {
                 CheckBox cb = sender as CheckBox;
-                this.longListId = long.Parse(cb.Tag.ToString());
+                long longCheckedId = long.Parse(cb.Tag.ToString());
 
                 WorkListUtil item = new WorkListUtil();
                 WorkListUtil item_up = null;
@@ -425,7 +425,7 @@ namespace NewWriter
                     item = p;
                    
                    
-                    if (longListId == p.Id)
+                    if (longCheckedId == p.Id)
                     {
                         break;
                     }
@@ -457,7 +457,7 @@ namespace NewWriter
                     this.WorkList_BgWorker_CheckChange.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_CheckChanged);
                 }
 
-                WorkList_BgWorker_CheckChange.RunWorkerAsync();
+                WorkList_BgWorker_CheckChange.RunWorkerAsync(longCheckedId);
 
 
 
@@ -486,7 +486,7 @@ namespace NewWriter
                     // order as sorting by time, which the "order by done_time desc" queries rely
                     // on.
                     String[] arrValue = {intIsDone.ToString(),"0", DateTime.Now.ToString("s")};
-                    sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", this.longListId.ToString(), "=");
+                    sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", args.Argument.ToString(), "=");
 
                     sqLiteHelper_wrap.CloseConnection();
 
@@ -622,6 +622,11 @@ namespace NewWriter
                 // into the box is lost on save.
                 textRange = new TextRange(this.RtbWorkList_Detail.Document.ContentStart, this.RtbWorkList_Detail.Document.ContentEnd);
                 strContent_Update = textRange.Text.ToString();
+                // The document's text ends with the break of its last paragraph, which is not content.
+                if (strContent_Update.EndsWith("\r\n"))
+                {
+                    strContent_Update = strContent_Update.Substring(0, strContent_Update.Length - 2);
+                }
 
                 // Starts as a throwaway row. When the id is not in this list, intDel reaches
                 // Count, only the throwaway row gets the title, and the list is not touched.

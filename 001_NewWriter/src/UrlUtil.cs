@@ -114,5 +114,15 @@ namespace NewWriter
         {
             return WebUrl + "help.php";
         }
+
+        public static string strFindPwdUrl()
+        {
+            return WebUrl + "findpwd.php";
+        }
+
+        public static string strRegisterUrl()
+        {
+            return WebUrl + "register.php";
+        }
     }
 }

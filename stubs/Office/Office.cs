@@ -145,7 +145,7 @@ namespace Microsoft.Office.Interop.Excel
                 throw new FileNotFoundException("Template not found", strPath);
             }
             Workbook workbook = new Workbook();
-            Add(workbook);
+            base.Add(workbook);
             return workbook;
         }
     }

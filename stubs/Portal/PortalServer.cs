@@ -118,7 +118,7 @@ namespace PortalStandIn
             switch (strName)
             {
                 case "login.php": SendJson(context, Login(q)); break;
-                case "unlock.php": SendHtml(context, "解绑电脑", Unlock(Get(q, "email"))); break;
+                case "unlock.php": SendHtml(context, "解绑电脑", Unlock(Get(q, "email"), q.ContainsKey("pwd") ? q["pwd"] : null)); break;
                 case "improve.php": SendJson(context, Improve(UserId(q))); break;
                 case "msg.php": SendJson(context, Messages(UserId(q))); break;
                 case "tiaozhan.php": SendJson(context, TiaoZhan(Get(q, "key"))); break;
@@ -142,6 +142,8 @@ namespace PortalStandIn
                 case "qiugao.php": SendHtml(context, "求稿", "求稿页面（网站替身）：请写明文种、字数和交稿时间。"); break;
                 case "qq.php": SendHtml(context, "QQ交流群", "QQ交流群页面（网站替身）。"); break;
                 case "help.php": SendHtml(context, "使用帮助", "使用帮助页面（网站替身）。"); break;
+                case "findpwd.php": SendHtml(context, "找回密码", "找回密码页面（网站替身）。"); break;
+                case "register.php": SendHtml(context, "注册", "注册页面（网站替身）。"); break;
                 default: Send(context, 404, "text/plain", "not found"); break;
             }
         }
@@ -169,15 +171,35 @@ namespace PortalStandIn
             return new { ReturnCode = strCode, account.UserId, Sort = member[0], ImproveTime = member[1] };
         }
 
-        private string Unlock(string strEmail)
+        /// <summary>
+        /// Without a password the form; a matching email and password clear the machine binding,
+        /// anything else shows the form again with the reason.
+        /// </summary>
+        private string Unlock(string strEmail, string strPwd)
         {
-            Account account = FindAccount(strEmail);
+            if (strPwd == null)
+            {
+                return UnlockForm(strEmail, "请输入账号的邮箱和密码，解除账号与电脑的绑定。");
+            }
+            Account account = FindAccount(strEmail.Trim());
             if (account == null)
             {
-                return "没有找到该账号，请先登录后再解绑。";
+                return UnlockForm(strEmail, "没有找到该账号，请检查邮箱。");
+            }
+            if (account.Pwd != strPwd)
+            {
+                return UnlockForm(strEmail, "密码错误，请重新输入。");
             }
             dictBoundMac.Remove(account.Email);
             return "账号 " + WebUtility.HtmlEncode(account.Email) + " 已解除电脑绑定，请回到软件重新登录。";
+        }
+
+        private static string UnlockForm(string strEmail, string strReason)
+        {
+            return "<p>" + strReason + "</p><form method=\"get\" action=\"unlock.php\">"
+                + "<p>邮箱：<input type=\"text\" name=\"email\" value=\"" + WebUtility.HtmlEncode(strEmail) + "\"></p>"
+                + "<p>密码：<input type=\"password\" name=\"pwd\"></p>"
+                + "<p><input type=\"submit\" value=\"解除绑定\"></p></form>";
         }
 
         private object Improve(long longUserId)
@@ -354,7 +376,7 @@ namespace PortalStandIn
         private static void SendHtml(HttpListenerContext context, string strTitle, string strBody)
         {
             Send(context, 200, "text/html; charset=utf-8", "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + strTitle
-                + " - 6点公文伴侣</title></head><body><h1>" + strTitle + "</h1><p>" + strBody + "</p></body></html>");
+                + " - 6点公文伴侣</title></head><body><h1>" + strTitle + "</h1><div>" + strBody + "</div></body></html>");
         }
 
         private static void Send(HttpListenerContext context, int intStatus, string strContentType, string strBody)
