@@ -48,6 +48,12 @@ namespace NewWriter.Tests
         {
             string strMac = SecretUtil.GetMachineCode();
             UserUtil.saveLoginInfo(12, "user@example.com", "abc123", strMac, "year", "2099-01-01 00:00:00");
+            // The password is not kept in the database file.
+            SQLiteHelper sh = new SQLiteHelper();
+            SQLiteDataReader reader = sh.ExecuteQuery("SELECT pwd FROM user");
+            Assert.True(reader.Read());
+            Assert.Equal("", reader["pwd"].ToString());
+            sh.CloseConnection();
             UserUtil.longUserId = 0;
             UserUtil.strSort = "";
 

@@ -160,6 +160,7 @@ namespace NewWriter
         private void BtnSelect_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
+            dialog.RestoreDirectory = true;//关闭时恢复工作目录，模板和缓存按工作目录查找
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 tbTitle.Text = dialog.FileName;

@@ -43,16 +43,17 @@ namespace NewWriter
         {
             
             BackgroundWorker worker = sender as BackgroundWorker;
-
+            SQLiteHelper MyDB = null;
             try
             {
-                SQLiteHelper MyDB = new SQLiteHelper();
+                MyDB = new SQLiteHelper();
                     string strGetAll = "SELECT  fw_id,title,content,content_rtf,creater_id,md5   FROM wr_fanwen_local  ";
                     SQLiteDataReader drAll = MyDB.ExecuteQuery(strGetAll);
                 strStatus = "开始备份范文……";
                 worker.ReportProgress(1);
                 string date = DateTime.Now.ToLongDateString().ToString().Replace("/", "-");
                 string fwPath = strTitle + "\\范文备份("+ date +").fwdb";
+                if (File.Exists(fwPath)) File.Delete(fwPath);//同一天再次备份时重写当天的备份文件，不在其后追加
 
                 int iGwAll=0;
                     while (drAll.Read())
@@ -61,7 +62,7 @@ namespace NewWriter
                     FanWenItem item = new FanWenItem() { FwId = int.Parse(drAll["fw_id"].ToString()), Title = drAll["title"].ToString(), Content = drAll["content"].ToString(), ContentRtf = drAll["content_rtf"].ToString(), CreaterId= int.Parse(drAll["creater_id"].ToString()), Md5 = drAll["md5"].ToString(), Createtime = "" };
                     string str = JsonConvert.SerializeObject(item);
                     var strGzip = ZipHelper.GZipCompressString(str);
-                    WriteLineToTxt(strGzip, fwPath);
+                    if (!WriteLineToTxt(strGzip, fwPath)) throw new IOException("写入备份文件失败");
                     
                         strStatus = "开始备份范文……";
                         strStatus = strStatus + "\r\n" + "正在备份第" + iGwAll.ToString() + "篇";
@@ -74,6 +75,7 @@ namespace NewWriter
             }
             catch (Exception)
             {
+                if (MyDB != null) MyDB.CloseConnection();
                 strStatus = strStatus + "\r\n" + "备份失败，请稍后再试！";
                 worker.ReportProgress(3);
             }

@@ -44,10 +44,11 @@ namespace NewWriter
         {
 
             BackgroundWorker worker = sender as BackgroundWorker;
-
+            SQLiteHelper MyDB = null;
             try
             {
-                SQLiteHelper MyDB = new SQLiteHelper();
+                MyDB = new SQLiteHelper();
+                MyDB.ExecuteQuery("begin;"); //写入数据库，覆盖时的删除也在事务内，失败时关闭连接即回滚
                 if (boolInsert)//合并素材库
                 {
                     strStatus = "合并素材库";
@@ -68,7 +69,6 @@ namespace NewWriter
                 JArray templateInfoList = JsonConvert.DeserializeObject(strAll) as JArray;
                 strStatus = strStatus + "\r\n" + "开始恢复素材，共" + templateInfoList.Count.ToString() + "条";
                 worker.ReportProgress(1);
-                MyDB.ExecuteQuery("begin;"); //写入数据库
                 for (int i = 0; i < templateInfoList.Count; i++)
                 {
                     JObject item = JsonConvert.DeserializeObject(templateInfoList[i].ToString()) as JObject;
@@ -87,6 +87,7 @@ namespace NewWriter
             }
             catch (Exception)
             {
+                if (MyDB != null) MyDB.CloseConnection();
                 strStatus = strStatus + "\r\n" + "恢复备份失败，请稍后再试！";
                 worker.ReportProgress(3);
             }
@@ -162,6 +163,7 @@ namespace NewWriter
         private void BtnSelect_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
+            dialog.RestoreDirectory = true;//关闭时恢复工作目录，模板和缓存按工作目录查找
             dialog.Filter = "(素材备份)*.scdb|*.scdb";
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

@@ -44,10 +44,10 @@ namespace NewWriter
         {
 
             BackgroundWorker worker = sender as BackgroundWorker;
-
+            SQLiteHelper MyDB = null;
             try
             {
-                SQLiteHelper MyDB = new SQLiteHelper();
+                MyDB = new SQLiteHelper();
                 boolInsert = true;
                 if (boolInsert)//合并素材库
                 {
@@ -90,6 +90,7 @@ namespace NewWriter
             }
             catch (Exception)
             {
+                if (MyDB != null) MyDB.CloseConnection();
                 strStatus = strStatus + "\r\n" + "素材导入失败，请稍后再试！";
                 worker.ReportProgress(3);
             }
@@ -165,6 +166,7 @@ namespace NewWriter
         private void BtnSelect_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
+            dialog.RestoreDirectory = true;//关闭时恢复工作目录，模板和缓存按工作目录查找
             dialog.Filter = "(素材备份)*.scdb|*.scdb";
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

@@ -114,6 +114,7 @@ namespace NewWriter
         private void DoWork_Handler_GetSucaiPackage(object sender, DoWorkEventArgs args)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
+            SQLiteHelper conn = null;
             try
             {
                 List_GetSucaiPackage.Clear();
@@ -123,15 +124,14 @@ namespace NewWriter
                 string strSucaiItems = getBeifenPackageDetail(intBeifenId.ToString());
                 strSucaiItems =  JsonConvert.DeserializeObject<BeifenSucaiItem>(strSucaiItems).Content;
                 
-                SQLiteHelper conn = new SQLiteHelper();
+                conn = new SQLiteHelper();
+                conn.ExecuteQuery("begin;");//清空和写入在同一事务内，失败时关闭连接即回滚
                 strStatus = "开始清空本地素材";
                 worker.ReportProgress(1);
                 string strSql = "delete  FROM wr_sucai_local  ";
                 conn.ExecuteQuery(strSql);
 
                 JArray UserPackList = JsonConvert.DeserializeObject(strSucaiItems) as JArray;
-
-                conn.ExecuteQuery("begin;");
 
                 strStatus = "\r\n开始恢复素材，共" + UserPackList.Count.ToString() + "条";
                 worker.ReportProgress(1);
@@ -162,8 +162,9 @@ namespace NewWriter
             }
             catch(Exception)
             {
-                strStatus = "网络异常！！！";
-                worker.ReportProgress(1);
+                if (conn != null) conn.CloseConnection();
+                strStatus = "恢复备份失败，请稍后再试！";
+                worker.ReportProgress(3);
             }
         }
 
@@ -197,6 +198,12 @@ namespace NewWriter
                 BtnDownload.Visibility = Visibility.Hidden;
                 BtnClose.Visibility = Visibility.Visible;
                 MessageTipsUtil.Show("恢复成功", 1000, false);
+            }
+            else if (intStatus == 3)
+            {
+                BtnDownload.IsEnabled = true;
+                lvWebSucai.IsEnabled = true;
+                MessageTipsUtil.Show("恢复失败", 1000, false);
             }
         }
         

@@ -49,11 +49,12 @@ namespace NewWriter
         private void DoWork_Handler_Upload(object sender, DoWorkEventArgs args)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
+            SQLiteHelper conn = null;
             try
             {
                 List<SucaiItem> list_sucai = new List<SucaiItem>();//素材列表
 
-                SQLiteHelper conn = new SQLiteHelper();
+                conn = new SQLiteHelper();
                 string strSql = "SELECT  sc_id,content,creater_id,create_time,sort_name,total_like  FROM wr_sucai_local  ";
 
                 SQLiteDataReader reader = conn.ExecuteQuery(strSql);
@@ -66,6 +67,7 @@ namespace NewWriter
                     item.Sc_id = int.Parse(reader["sc_id"].ToString());
                     item.Content = reader["content"].ToString();
                     item.Creater_id = int.Parse(reader["creater_id"].ToString());
+                    item.Create_time = reader["create_time"].ToString();
                     item.Total_like = int.Parse(reader["total_like"].ToString());
                     item.Sort_name = reader["sort_name"].ToString();
 
@@ -103,11 +105,11 @@ namespace NewWriter
                     strStatus += "\r\n上传备份失败，请稍后再试！";
                     worker.ReportProgress(3);
                 }
-                worker.ReportProgress(1);
 
             }
             catch (Exception)
             {
+                if (conn != null) conn.CloseConnection();
                 strStatus += "\r\n上传备份失败，请稍后再试！";
                 worker.ReportProgress(3);
             }

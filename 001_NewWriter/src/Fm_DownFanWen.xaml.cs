@@ -102,6 +102,10 @@ namespace NewWriter
         private void DoWork_Handler_GetSucaiPackage(object sender, DoWorkEventArgs args) {
             
             List_GetSucaiPackage.Clear();
+            //已保存到本地的范文包，交给完成事件从列表中移除
+            List<Object> listSaved = new List<Object>();
+            args.Result = listSaved;
+            SQLiteHelper sqlHelper = null;
             try
             {
                 BackgroundWorker worker = sender as BackgroundWorker;
@@ -117,7 +121,7 @@ namespace NewWriter
                     //下载结束
                     //插入数据
 
-                    SQLiteHelper sqlHelper = new SQLiteHelper();
+                    sqlHelper = new SQLiteHelper();
                     sqlHelper.ExecuteQuery("begin;");
                     int iiCount=0;
                     foreach (FanWenItem itemFanWen in result.result)
@@ -142,10 +146,13 @@ namespace NewWriter
                     sqlHelper.ExecuteQuery("commit;");
                     sqlHelper.VACUUM();
                     sqlHelper.CloseConnection();
+                    listSaved.Add(item);
                 }
             }
             catch (Exception ex)
             {
+                //关闭连接，未提交的事务随之回滚
+                if (sqlHelper != null) sqlHelper.CloseConnection();
                 strStatus = "网络异常！！！";
             }
         }
@@ -155,20 +162,19 @@ namespace NewWriter
             // 设置参数
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             //发送请求并获取相应回应数据
-            HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-            Stream responseStream = response.GetResponseStream();
+            using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+            using (Stream responseStream = response.GetResponseStream())
             //创建本地文件写入流
-            Stream stream = new FileStream(path, FileMode.Create);
-
-            byte[] bArr = new byte[1024];
-            int size = responseStream.Read(bArr, 0, (int)bArr.Length);
-            while (size > 0)
+            using (Stream stream = new FileStream(path, FileMode.Create))
             {
-                stream.Write(bArr, 0, size);
-                size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                byte[] bArr = new byte[1024];
+                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                while (size > 0)
+                {
+                    stream.Write(bArr, 0, size);
+                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                }
             }
-            stream.Close();
-            responseStream.Close();
             return path;
         }
 
@@ -182,9 +188,13 @@ namespace NewWriter
         }
 
         private void RunWorkerCompleted_GetSucaiPackage(object sender, RunWorkerCompletedEventArgs args) {
-            strStatus = "下载完成";
-            MessageTipsUtil.Show("下载完成", 1000);
-            foreach (UpdateSucaiItem item in List_Select)
+            List<Object> listSaved = args.Result as List<Object>;
+            if (listSaved.Count == List_Select.Count)
+            {
+                strStatus = "下载完成";
+                MessageTipsUtil.Show("下载完成", 1000);
+            }
+            foreach (UpdateSucaiItem item in listSaved)
             {
                 List_GetUpdate.Remove(item);
             }

@@ -106,6 +106,10 @@ namespace NewWriter
 
         private void DoWork_Handler_GetSucaiPackage(object sender, DoWorkEventArgs args) {
             List_GetSucaiPackage.Clear();
+            //已保存到本地的素材包，交给完成事件从列表中移除
+            List<Object> listSaved = new List<Object>();
+            args.Result = listSaved;
+            SQLiteHelper sqlHelper = null;
             try
             { 
                 BackgroundWorker worker = sender as BackgroundWorker;
@@ -130,7 +134,7 @@ namespace NewWriter
                      
                     strStatus = "正在插入数据--" + item.Name;
                     worker.ReportProgress(item.Package_Id);
-                    SQLiteHelper sqlHelper = new SQLiteHelper();
+                    sqlHelper = new SQLiteHelper();
                     sqlHelper.ExecuteQuery("begin;");
                     foreach (ResultItem resultItem in result.result) {
 
@@ -149,9 +153,12 @@ namespace NewWriter
                     sqlHelper.VACUUM();
                     sqlHelper.CloseConnection();
                     totalInsert += 1;
+                    listSaved.Add(item);
                 }
             }
             catch (Exception ex) {
+                //关闭连接，未提交的事务随之回滚
+                if (sqlHelper != null) sqlHelper.CloseConnection();
                 strStatus = "网络异常！！！";
             }
         }
@@ -176,11 +183,17 @@ namespace NewWriter
             {
                 try
                 {
-                    strStatus = "下载完成";
-                    foreach (UpdateSucaiItem item in List_Select)
+                    List<Object> listSaved = args.Result as List<Object>;
+                    bool boolAllSaved = listSaved.Count == List_Select.Count;
+                    if (boolAllSaved)
+                    {
+                        strStatus = "下载完成";
+                    }
+                    foreach (UpdateSucaiItem item in listSaved)
                     {
                         List_GetUpdate.Remove(item);
                     }
+                    List_Select.Clear();
                     lvWebSucai.ItemsSource = null;
                     lvWebSucai.ItemsSource = List_GetUpdate;
                     lbStatus.Content = strStatus;
@@ -188,6 +201,10 @@ namespace NewWriter
                     {
                         BtnDownload.IsEnabled = true;
                         this.lvWebSucai.IsEnabled = true;
+                    }
+                    if (!boolAllSaved)
+                    {
+                        return;
                     }
 
                     MessageTipsUtil.Show("所选素材包已将保存到本地！", 1000);

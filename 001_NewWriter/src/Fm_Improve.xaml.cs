@@ -81,7 +81,7 @@ namespace NewWriter
                             sqlHelper.CloseConnection();
                             UserUtil.ReadLoginInfoFromLocal();
                             DateTime dt11 = System.Convert.ToDateTime(UserUtil.strImproveTime);
-                            DateTime dt22 = System.DateTime.UtcNow;
+                            DateTime dt22 = System.DateTime.Now;
                             dt11 = System.Convert.ToDateTime(dt11.Year.ToString() + "-" + dt11.Month.ToString() + "-" + dt11.Day.ToString());
                             dt22 = System.Convert.ToDateTime(dt22.Year.ToString() + "-" + dt22.Month.ToString() + "-" + dt22.Day.ToString());
                             int i = (dt11 - dt22).Days;

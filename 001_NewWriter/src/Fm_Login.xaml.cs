@@ -232,7 +232,9 @@ namespace NewWriter
                     this.Close();
                     break;
 
-
+                case 444://网络或服务器出错
+                    MessageTipsUtil.Show("网络异常！！！", 1000, false);
+                    break;
 
                 default:
                     MessageTipsUtil.Show("账号或密码错误！" + progress.ToString(), 800, false);

@@ -67,6 +67,7 @@ namespace NewWriter
 
         private void DoWork_Handler_Local(object sender, DoWorkEventArgs args)
         {
+            SQLiteHelper sh = null;
             try
             {
                 BackgroundWorker worker = sender as BackgroundWorker;
@@ -74,8 +75,9 @@ namespace NewWriter
                 worker.ReportProgress(1);
 
 
-                SQLiteHelper sh = new SQLiteHelper();
+                sh = new SQLiteHelper();
                 int i = 1;
+                int iFail = 0;
                 foreach (string t in list)
                 {
                     if (worker.CancellationPending == true)
@@ -109,6 +111,7 @@ namespace NewWriter
                     }
                     catch (Exception)
                     {
+                        iFail++;
                         strStatus = "插入第" + i.ToString() + "篇范文失败\r\n" + t;
                         worker.ReportProgress(i);
                     }
@@ -118,10 +121,13 @@ namespace NewWriter
                 }
                 sh.VACUUM();//清理空间
                 sh.CloseConnection();//这一次性操作完；则关闭连接
-                strStatus = "已插入全部" + list.Count.ToString() + "篇范文";
+                strStatus = iFail == 0 ? "已插入全部" + list.Count.ToString() + "篇范文"
+                    : "已插入" + (list.Count - iFail).ToString() + "篇范文，失败" + iFail.ToString() + "篇";
             }
             catch (Exception)
             {
+                if (sh != null) sh.CloseConnection();
+                strStatus = "出现错误，请稍后再试";
                 return;
             }
         }
@@ -155,6 +161,7 @@ namespace NewWriter
         private void showSlelectFileDialog()
         {
             OpenFileDialog ofd = new OpenFileDialog();
+            ofd.RestoreDirectory = true;//关闭时恢复工作目录，模板和缓存按工作目录查找
             ofd.Filter = "(word文件)|*.doc;*.docx|Rtf文件|*.rtf|Txt文件|*.txt";
 
             if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -173,6 +180,7 @@ namespace NewWriter
             this.BtnSelectFile.IsEnabled = false;
             this.BtnStartFile.IsEnabled = false;
 
+            SQLiteHelper sh = null;
             try
             {
 
@@ -187,7 +195,7 @@ namespace NewWriter
 
 
 
-                SQLiteHelper sh = new SQLiteHelper();
+                sh = new SQLiteHelper();
                 string strMd5 = CommonConfig.GetMd5Hash(text);
                 sh.InsertValues_WithC(
                                    "wr_fanwen_local",//表名
@@ -212,6 +220,10 @@ namespace NewWriter
             }
             catch (Exception)
             {
+                if (sh != null) sh.CloseConnection();
+                this.tbTitle.IsEnabled = true;
+                this.BtnSelectFile.IsEnabled = true;
+                this.BtnStartFile.IsEnabled = true;
                 this.lbFile.Content = "出现错误，请稍后再试";
                 MessageTipsUtil.Show(this.lbFile.Content.ToString(), 1000, false);
             }
@@ -303,9 +315,9 @@ namespace NewWriter
             {
                 foreach (FileInfo file in folder.GetFiles("*.*", System.IO.SearchOption.TopDirectoryOnly))
                 {
-
-                    if (file.Extension == ".doc" || file.Extension == ".docx"
-                        || file.Extension == ".rtf" || file.Extension == ".txt")
+                    string fileExtension = file.Extension.ToLower();
+                    if (fileExtension == ".doc" || fileExtension == ".docx"
+                        || fileExtension == ".rtf" || fileExtension == ".txt")
                     {
                         list.Add(folder + @"\" + file);
                     }
@@ -328,9 +340,9 @@ namespace NewWriter
                 {
                     foreach (FileInfo file in folder.GetFiles("*.*", System.IO.SearchOption.TopDirectoryOnly))
                     {
-
-                        if (file.Extension == ".doc" || file.Extension == ".docx"
-                            || file.Extension == ".rtf" || file.Extension == ".txt")
+                        string fileExtension = file.Extension.ToLower();
+                        if (fileExtension == ".doc" || fileExtension == ".docx"
+                            || fileExtension == ".rtf" || fileExtension == ".txt")
                         {
                             list.Add(folder + @"\" + file);
                         }

@@ -266,7 +266,7 @@ namespace NewWriter
                         {
                             //计算剩余时间
                             t1 = Convert.ToDateTime(UserUtil.strImproveTime);
-                            t2 = DateTime.UtcNow;
+                            t2 = DateTime.Now;
                             t1 = Convert.ToDateTime(String.Format("{0}-{1}-{2}", t1.Year, t1.Month, t1.Day));
                             t2 = Convert.ToDateTime(String.Format("{0}-{1}-{2}", t2.Year, t2.Month, t2.Day));
                             // The value is zero or negative on or after the expiry day and is
@@ -490,6 +490,7 @@ namespace NewWriter
         /// </summary>
         private void DoWork_Handler_GetWebInfo(object sender, DoWorkEventArgs args)
         {
+            SQLiteHelper sh = null;
             try
             {
                 strStatus = getWebImproveInfo();
@@ -499,7 +500,7 @@ namespace NewWriter
                 // Prices are copied only when they differ.
                 if (improveInfo.YearPrice != CommonConfig.YearPrice) { CommonConfig.YearPrice = improveInfo.YearPrice; }
                 if (improveInfo.ForeverPrice != CommonConfig.ForeverPrice) { CommonConfig.ForeverPrice = improveInfo.ForeverPrice; }
-                SQLiteHelper sh = new SQLiteHelper();
+                sh = new SQLiteHelper();
                 // Writes the server's sort and improve time to the local user row, then reloads
                 // it, so the later local check sees the server values.
                 sh.UpdateValues("user",
@@ -513,6 +514,7 @@ namespace NewWriter
             {
                 // This only records the failure; the completion handler still runs the local check
                 // using the old stored data.
+                if (sh != null) sh.CloseConnection();
                 strStatus = "网络异常！！！";
             }
         }

@@ -57,7 +57,7 @@ namespace NewWriter
             {
                 // Speech runs on its own worker, apart from the fade, so the popup may hide before
                 // speaking ends.
-                BgWorker_Speaker.RunWorkerAsync();
+                BgWorker_Speaker.RunWorkerAsync(strMessage);
             }
             //语音--End
 
@@ -70,10 +70,10 @@ namespace NewWriter
             try
             {
                 // Any failure, such as no SAPI voice on the machine, is swallowed and only
-                // silences the tip. The spoken text is always the login tip, not strMessage.
+                // silences the tip. The spoken text is the popup's message.
                 var speakerType = Type.GetTypeFromProgID("SAPI.SpVoice");
                 spVoice = Activator.CreateInstance(speakerType);
-                spVoice.Speak(CommonConfig.STR_TIP_NEED_LOGIN);
+                spVoice.Speak((string)args.Argument);
             }
             catch (Exception ex)
             {
@@ -140,7 +140,7 @@ namespace NewWriter
         }
 
         /// <summary>
-        /// Window_Closing turns the close into Hide, so this only hides the popup.
+        /// The fade has run, so Window_Closing lets this close go through.
         /// </summary>
         private void RunWorkerCompleted_Handler_Upload(object sender, RunWorkerCompletedEventArgs args)
         {
@@ -165,13 +165,16 @@ namespace NewWriter
             }
         }
 
-        //关闭窗口(用Hide代替)
+        //淡入淡出未结束时关闭窗口(用Hide代替)
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Cancelling the close keeps the window object alive; every close path, including
-            // losing focus, only hides it.
-            e.Cancel = true;
-            this.Hide();
+            // Losing focus during the fade only hides the popup; the fade worker closes it once
+            // the fade has run.
+            if (BgWorker_Upload.IsBusy)
+            {
+                e.Cancel = true;
+                this.Hide();
+            }
         }
 
     }

@@ -64,20 +64,23 @@ namespace NewWriter
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             // successFlag starts at 444 and becomes 888 only after the RTF text has been read. The
-            // completed handler loads content only for 888.
-            successFlag = 444;
-            // The id comes from the argument, not the field. A worker keeps the id it was started
-            // with even after a later selection changes longFwId.
-            long longFwId = (long)args.Argument;
+            // completed handler loads content only for 888. These locals hide the fields: the
+            // result goes back in args.Result and the completed handler assigns the fields, so
+            // overlapping workers share nothing.
+            int successFlag = 444;
+            string strContentRtf = "";
+            string rtf_path = "";
+            // The id and url come from the argument, not the fields. A worker keeps the item it was
+            // started with even after a later selection changes longFwId and strWordUrl.
+            object[] arrArgs = (object[])args.Argument;
+            long longFwId = (long)arrArgs[0];
+            string strWordUrl = (string)arrArgs[1];
             try
             {
                 //先下载到本地，再从本地读 rtf
                 String path = System.Environment.CurrentDirectory + @"\cache\word\" + longFwId.ToString() + ".docx";
-                string rtf_path = System.Environment.CurrentDirectory + @"\cache\rtf\" + longFwId.ToString() + ".rtf";
-                // The save worker later reads strLocalRtf, so the saved RTF is the cached file,
-                // not the editor's current content.
-                strLocalWord = path;
-                strLocalRtf = rtf_path;
+                rtf_path = System.Environment.CurrentDirectory + @"\cache\rtf\" + longFwId.ToString() + ".rtf";
+                string strLocalWord = path;
                 //是rtf，直接读，存储在本地
 
                 if (IsRtfUrl(strWordUrl))
@@ -159,6 +162,7 @@ namespace NewWriter
                 successFlag = 444;
                 worker.ReportProgress(444);
             }
+            args.Result = new object[] { successFlag, strContentRtf, rtf_path };
         }
 
         //是不是rtf url
@@ -175,10 +179,17 @@ namespace NewWriter
         //异步线程完成                    ===============  异步执行线程绑定范文内容 开始 ===============         
         private void RunWorkerCompleted_Handler_Bind(object sender, RunWorkerCompletedEventArgs args)
         {
-            // A cancelled worker leaves the editor alone, so a run replaced by a newer selection
-            // does not overwrite that selection's loading text.
+            // A replaced or cancelled worker leaves the editor alone, so a run replaced by a newer
+            // selection does not overwrite that selection's loading text or content.
+            if (sender != BgWorker_Bind) return;
             if (!args.Cancelled)
             {
+                object[] arrResult = (object[])args.Result;
+                successFlag = (int)arrResult[0];
+                strContentRtf = (string)arrResult[1];
+                // The save worker later reads strLocalRtf, so the saved RTF is the cached file,
+                // not the editor's current content.
+                strLocalRtf = (string)arrResult[2];
                 if (successFlag == 888)
                 {
                     try
@@ -190,6 +201,7 @@ namespace NewWriter
                     }
                     catch (Exception ex)
                     {
+                        MessageTipsUtil.Show("加载错误,请稍后再试", 1000, false);
                     }
                 }
                 else if (successFlag == 444)
@@ -275,19 +287,22 @@ namespace NewWriter
             // 设置参数
             System.Net.HttpWebRequest request = System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest;
             //发送请求并获取相应回应数据
-            System.Net.HttpWebResponse response = request.GetResponse() as System.Net.HttpWebResponse;
-            Stream responseStream = response.GetResponseStream();
-            //创建本地文件写入流
-            Stream stream = new FileStream(path, FileMode.Create);
-            byte[] bArr = new byte[1024];
-            int size = responseStream.Read(bArr, 0, (int)bArr.Length);
-            while (size > 0)
+            using (System.Net.HttpWebResponse response = request.GetResponse() as System.Net.HttpWebResponse)
+            using (Stream responseStream = response.GetResponseStream())
+            //创建本地文件写入流，先写临时文件，下载完整后再改名，中断时不留下不完整的缓存文件
+            using (Stream stream = new FileStream(path + ".tmp", FileMode.Create))
             {
-                stream.Write(bArr, 0, size);
-                size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                byte[] bArr = new byte[1024];
+                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                while (size > 0)
+                {
+                    stream.Write(bArr, 0, size);
+                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                }
+                stream.Close();
+                responseStream.Close();
             }
-            stream.Close();
-            responseStream.Close();
+            File.Move(path + ".tmp", path);
             return path;
         }
 
@@ -311,7 +326,9 @@ namespace NewWriter
             try
             {
                 //select index in ResultItem and find out fw_id
-                int selectedIndex = lvFanWen.SelectedIndex > 0 ? lvFanWen.SelectedIndex : 0;
+                // SelectedIndex is -1 when the list is rebound or the selection cleared: nothing to load.
+                if (lvFanWen.SelectedIndex < 0) return;
+                int selectedIndex = lvFanWen.SelectedIndex;
               
                 List<FanWenListItem> selectedFanWenLists = _fanWenLists.GetRange(selectedIndex, 1);
                 FanWenListItem fanWenLists = new FanWenListItem();
@@ -357,7 +374,7 @@ namespace NewWriter
                 BgWorker_Bind.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted_Handler_Bind);
               
                 //启动异步线程，开始执行
-                BgWorker_Bind.RunWorkerAsync(longFwId);
+                BgWorker_Bind.RunWorkerAsync(new object[] { longFwId, strWordUrl });
 
             }
             catch (Exception ex)
@@ -408,6 +425,7 @@ namespace NewWriter
         private void DoWork_Handler_Save(object sender, DoWorkEventArgs args)
         {
             boolSave = false;
+            SQLiteHelper sh = null;
             try
             {
                 //从rtf文件读取并存储到数据库
@@ -416,7 +434,7 @@ namespace NewWriter
                 String strContentRtf = ZipHelper.GZipCompressString(strRtf);
                 // 1.生成md5值
                 string strMd5 = CommonConfig.GetMd5Hash(strContentTxt);
-                SQLiteHelper sh = new SQLiteHelper();
+                sh = new SQLiteHelper();
                 // The "s" format gives a sortable yyyy-MM-ddTHH:mm:ss string. DateTime.Now is
                 // already local, so ToLocalTime leaves it unchanged.
                 sh.InsertValues_WithC("wr_fanwen_local", "title,content,content_rtf,md5,creater_id,create_time",strTitle, strContentTxt,strContentRtf,strMd5,UserUtil.longUserId.ToString(),(DateTime.Now.ToLocalTime()).ToString("s"));
@@ -427,6 +445,7 @@ namespace NewWriter
             }
             catch (Exception ex)
             {
+                if (sh != null) sh.CloseConnection();
             }
         }
 

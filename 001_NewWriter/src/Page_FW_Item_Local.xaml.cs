@@ -64,28 +64,31 @@ namespace NewWriter
         //异步线程函数                    ===============  异步执行线程绑定范文内容 开始 ===============             
         private void DoWork_Handler_Bind(object sender, DoWorkEventArgs args)
         {
+            // The id comes from the argument, not the field, so a worker keeps the id it was
+            // started with even after a later selection changes longFwId.
+            long longFwId = (long)args.Argument;
+            SQLiteHelper sh = null;
             try
             {
-                SQLiteHelper sh = new SQLiteHelper();
-                // The worker reads longFwId from the field, which lvFanWen_SelectionChanged sets
-                // before starting it.
+                sh = new SQLiteHelper();
                 string strSql = "SELECT  content_rtf FROM wr_fanwen_local where fw_id=" + longFwId.ToString();
                 SQLiteDataReader reader = sh.ExecuteQuery(strSql);
                 if (reader.Read())
                 {
-                    // This local hides the field, so the field changes only after decompression
-                    // succeeds. With no matching row or a failed read it keeps the previous
-                    // content, and the completed handler loads that.
+                    // This local hides the field. The content goes back in args.Result only after
+                    // decompression succeeds; with no matching row or a failed read the result
+                    // stays null and the completed handler shows the error.
                     string strContentRtf = reader["content_rtf"].ToString();
                     // Rows hold gzip-compressed RTF text, as written by the save in Page_FW_Item
                     // with GZipCompressString.
                     strContentRtf = ZipHelper.GZipDecompressString(strContentRtf);
-                    this.strContentRtf = strContentRtf;
+                    args.Result = strContentRtf;
                 }
                 sh.CloseConnection();
             }
             catch (Exception ex)
             {
+                if (sh != null) sh.CloseConnection();
                 strStatus = STR_ERROR;
             }
         }
@@ -93,10 +96,18 @@ namespace NewWriter
         //异步线程完成                    ===============  异步执行线程绑定范文内容 开始 ===============         
         private void RunWorkerCompleted_Handler_Bind(object sender, RunWorkerCompletedEventArgs args)
         {
+            // A worker replaced by a newer selection leaves the editor to that selection's worker.
+            if (sender != BgWorker_Bind) return;
             try
             {
                 // Clearing first removes the 加载中…… paragraph added when the row was selected.
                 RtbContent.Document.Blocks.Clear();
+                if (args.Result == null)
+                {
+                    MessageTipsUtil.Show(STR_ERROR, 1000, false);
+                    return;
+                }
+                strContentRtf = (string)args.Result;
                 RtfUtil.LoadTFR_FromString(this.RtbContent, strContentRtf);
                 RtbContent.ScrollToHome();
                 BtnDelete.IsEnabled = true;
@@ -113,15 +124,20 @@ namespace NewWriter
         //异步线程函数                    ===============  异步执行线程删除本地范文 开始 ===============             
         private void DoWork_Handler_Delete(object sender, DoWorkEventArgs args)
         {
+            long longFwId = (long)args.Argument;
+            SQLiteHelper sh = null;
             try
             {
-                SQLiteHelper sh = new SQLiteHelper();
+                sh = new SQLiteHelper();
                 string strSql = "delete from wr_fanwen_local where fw_id=" + longFwId.ToString();
                 sh.ExecuteQuery(strSql);
                 sh.CloseConnection();
+                // Set only after the delete returns; a failed delete leaves it null.
+                args.Result = true;
             }
             catch (Exception ex)
             {
+                if (sh != null) sh.CloseConnection();
                 strStatus = STR_ERROR;
             }
         }
@@ -131,6 +147,11 @@ namespace NewWriter
         {
             try
             {
+                if (args.Result == null)
+                {
+                    MessageTipsUtil.Show("删除失败", 1000, false);
+                    return;
+                }
                 MessageTipsUtil.Show("删除成功", 1000, false);
                 RtbContent.Document.Blocks.Clear();
                 // The changed flag is set before refreshContentPanel is called, so it is already
@@ -227,10 +248,10 @@ namespace NewWriter
             try
             {
 
-                // SelectedIndex is -1 after the list is rebound or the selection is cleared, so it
-                // is mapped to row 0. On an empty list GetRange throws and the catch below ends
-                // the handler without a message.
-                int selectedIndex = lvFanWen.SelectedIndex > 0 ? lvFanWen.SelectedIndex : 0;
+                // SelectedIndex is -1 after the list is rebound or the selection is cleared, so
+                // there is nothing to load.
+                if (lvFanWen.SelectedIndex < 0) return;
+                int selectedIndex = lvFanWen.SelectedIndex;
 
                 List<FanWenListItem> selectedFanWenLists = _fanWenLists.GetRange(selectedIndex, 1);
                 FanWenListItem fanWenLists = new FanWenListItem();
@@ -260,7 +281,7 @@ namespace NewWriter
                     BgWorker_Bind.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted_Handler_Bind);
                 }
                 //启动异步线程，开始执行
-                BgWorker_Bind.RunWorkerAsync();
+                BgWorker_Bind.RunWorkerAsync(longFwId);
 
             }
             catch (Exception ex)
@@ -288,7 +309,7 @@ namespace NewWriter
                     BgWorker_Delete.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted_Handler_Delete);
                 }
                 //启动异步线程，开始执行
-                BgWorker_Delete.RunWorkerAsync();
+                BgWorker_Delete.RunWorkerAsync(longFwId);
             }
             catch (Exception ex)
             {

@@ -56,8 +56,6 @@ namespace NewWriter
         //错误提示
         private static string STR_ERROR = "查找错误";
 
-        //搜索结果错误提示
-        private string strStatus = "";
         //当前搜索的字符
         public string NowSearchWord = "";
 
@@ -124,16 +122,14 @@ namespace NewWriter
 
         /// <summary>
         /// The query is not interrupted; cancellation is only checked after it returns, and a
-        /// cancelled run is then ignored by RunWorkerCompleted_Handler_Local.
+        /// cancelled run is then ignored by RunWorkerCompleted_Handler_Local. The keyword comes in
+        /// as the argument and the list goes back as the result; a failed run hands back none.
         /// </summary>
         private void DoWork_Handler_Local(object sender, DoWorkEventArgs args)
         {
-            fanWenLists_Local.Clear();
-
             try
             {
-                //这里重新获取，再防止因为获取时间长还在搜索一样的关键词
-                fanWenLists_Local = getResultList(NowSearchWord);
+                args.Result = getResultList((string)args.Argument);
 
                 BackgroundWorker worker = sender as BackgroundWorker;
                 if (worker.CancellationPending)
@@ -161,7 +157,7 @@ namespace NewWriter
             char[] separator = { ',', '，', ' ', '　','.','。'};
             // Keywords are split on half- and full-width commas, spaces and periods; empty pieces
             // from repeated separators are skipped below.
-            string[] arrKeys = NowSearchWord.Split(separator);
+            string[] arrKeys = strSearch.Split(separator);
             // The ### marker lets every term start with "and"; the marker and first "and" are cut
             // off later. Example: keywords "a b" give title like '%a%' and title like '%b%'.
             string strTitle = "###";
@@ -207,25 +203,29 @@ namespace NewWriter
             }
             sqlite.CloseConnection();
 
-            // For the local tab the status shown is the result count.
-            strStatus = returnList.Count.ToString() ;
             return returnList;
         }
 
 
         private void RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            //假如线程是被取消的，则不处理
-            if (args.Cancelled == true)
+            //假如线程是被取消的，或已被新的搜索取代，则不处理
+            if (args.Cancelled == true || sender != BgWorker_Local)
             {
                 return;
             }
             try
             {
                 // Runs on the UI thread; clearing the change flag stops the next tab switch from
-                // searching again.
-                page_FW_Local.BindStatus(strStatus);
+                // searching again. A failed run shows the error over an empty list (BindListView
+                // sets its own status, so the error is bound after it) and keeps the flag set.
+                fanWenLists_Local = args.Result as List<FanWenListItem> ?? new List<FanWenListItem>();
                 page_FW_Local.BindListView(fanWenLists_Local);
+                if (args.Result == null)
+                {
+                    page_FW_Local.BindStatus(STR_ERROR);
+                    return;
+                }
                 _parentWin.IsFanWen_Changed_Local = false;
             }
             catch (Exception ex)
@@ -236,12 +236,10 @@ namespace NewWriter
 
         private void DoWork_Handler_Like(object sender, DoWorkEventArgs args)
         {
-            fanWenLists_Like.Clear();
-
             try
             {
-                string strUrl = UrlUtil.strGetFanWen_Like_Rtf_Url(NowSearchWord);
-                fanWenLists_Like = getSearchResultList(strUrl);
+                string strUrl = UrlUtil.strGetFanWen_Like_Rtf_Url((string)args.Argument);
+                args.Result = getSearchResultList(strUrl);
 
 
                 BackgroundWorker worker = sender as BackgroundWorker;
@@ -254,24 +252,30 @@ namespace NewWriter
             }
             catch (Exception ex)
             {
-                // The list was cleared before the request, so a failure shows the error text over
-                // an empty list.
-                strStatus = STR_ERROR;
+                // No list is handed back, so the completion handler shows STR_ERROR over an empty
+                // list.
             }
         }
 
 
         private void RunWorkerCompleted_Handler_Like(object sender, RunWorkerCompletedEventArgs args)
         {
-            //假如线程是被取消的，则不处理
-            if (args.Cancelled == true)
+            //假如线程是被取消的，或已被新的搜索取代，则不处理
+            if (args.Cancelled == true || sender != BgWorker_Like)
             {
                 return;
             }
             try
             {
-                page_FW_Like.BindStatus(strStatus);
+                // A failed run shows the error over an empty list and keeps the change flag set, so
+                // the next tab switch searches again.
+                fanWenLists_Like = args.Result as List<FanWenListItem> ?? new List<FanWenListItem>();
                 page_FW_Like.BindListView(fanWenLists_Like);
+                if (args.Result == null)
+                {
+                    page_FW_Like.BindStatus(STR_ERROR);
+                    return;
+                }
                 _parentWin.IsFanWen_Changed_Like = false;
             }
             catch (Exception ex)
@@ -281,12 +285,10 @@ namespace NewWriter
 
         private void DoWork_Handler_Web(object sender, DoWorkEventArgs args)
         {
-            fanWenLists_Web.Clear();
-
             try
             {
-                string strUrl = UrlUtil.strGetFanWen_Web_Rtf_Url(NowSearchWord);
-                fanWenLists_Web = getSearchResultList(strUrl);
+                string strUrl = UrlUtil.strGetFanWen_Web_Rtf_Url((string)args.Argument);
+                args.Result = getSearchResultList(strUrl);
 
                 BackgroundWorker worker = sender as BackgroundWorker;
                 if (worker.CancellationPending)
@@ -297,15 +299,14 @@ namespace NewWriter
             }
             catch (Exception ex)
             {
-                strStatus = STR_ERROR;
             }
         }
 
         //根据参数获取查询结果
         private List<FanWenListItem> getSearchResultList(string strUrl)
         {
-            // Download and JSON errors are not caught here; the calling worker turns them into
-            // STR_ERROR.
+            // Download and JSON errors are not caught here; the calling worker hands back no list,
+            // which is shown as STR_ERROR.
             WebClient MyWebClient = new WebClient();
             MyWebClient.Credentials = CredentialCache.DefaultCredentials;//获取或设置用于向Internet资源的请求进行身份验证的网络凭据。
             Byte[] pageData = MyWebClient.DownloadData(strUrl);
@@ -317,15 +318,22 @@ namespace NewWriter
 
         private void RunWorkerCompleted_Handler_Web(object sender, RunWorkerCompletedEventArgs args)
         {
-            //假如线程是被取消的，则不处理
-            if (args.Cancelled == true)
+            //假如线程是被取消的，或已被新的搜索取代，则不处理
+            if (args.Cancelled == true || sender != BgWorker_Web)
             {
                 return;
             }
             try
             {
-                page_FW_Web.BindStatus(strStatus);
+                // A failed run shows the error over an empty list and keeps the change flag set, so
+                // the next tab switch searches again.
+                fanWenLists_Web = args.Result as List<FanWenListItem> ?? new List<FanWenListItem>();
                 page_FW_Web.BindListView(fanWenLists_Web);
+                if (args.Result == null)
+                {
+                    page_FW_Web.BindStatus(STR_ERROR);
+                    return;
+                }
                 _parentWin.IsFanWen_Changed_Web = false;
             }
             catch (Exception ex)
@@ -376,7 +384,7 @@ namespace NewWriter
                             }
                             page_FW_Local.BindStatus("搜索中……");
                             page_FW_Local.svLeft.ScrollToHome();
-                            BgWorker_Local.RunWorkerAsync();
+                            BgWorker_Local.RunWorkerAsync(NowSearchWord);
                         }
                         break;
 
@@ -404,7 +412,7 @@ namespace NewWriter
                             }
                             page_FW_Like.BindStatus("搜索中……");
                             page_FW_Like.svLeft.ScrollToHome();
-                            BgWorker_Like.RunWorkerAsync();
+                            BgWorker_Like.RunWorkerAsync(NowSearchWord);
                         }
                         break;
 
@@ -430,7 +438,7 @@ namespace NewWriter
                             }
                             page_FW_Web.BindStatus("搜索中……");
                             page_FW_Web.svLeft.ScrollToHome();
-                            BgWorker_Web.RunWorkerAsync();
+                            BgWorker_Web.RunWorkerAsync(NowSearchWord);
                         }
                         break;
 

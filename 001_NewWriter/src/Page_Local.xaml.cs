@@ -29,8 +29,6 @@ namespace NewWriter
 
         int countFlag = 0;
 
-        string strStatus = "";
-
         /// <summary>
         /// Status text shown in a tab's label when its search throws.
         /// </summary>
@@ -123,9 +121,9 @@ namespace NewWriter
                                 All_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(All_RunWorkerCompleted_Handler_Local);
                             }
                             LabelAll.Content = "搜索中……";
-                            // The search runs on a pool thread. The handler reads NowSearchWord
-                            // and NowSortId when it executes, not when it is queued.
-                            All_BgWorker_Local.RunWorkerAsync();
+                            // The search runs on a pool thread. The keyword is handed over when
+                            // it is queued, so a later search or tab switch cannot change it.
+                            All_BgWorker_Local.RunWorkerAsync(NowSearchWord);
                         }
                         break;
                     case 1:
@@ -142,7 +140,7 @@ namespace NewWriter
                                 ChangShi_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ChangShi_RunWorkerCompleted_Handler_Local);
                             }
                             LabelChangShi.Content = "搜索中……";
-                            ChangShi_BgWorker_Local.RunWorkerAsync();
+                            ChangShi_BgWorker_Local.RunWorkerAsync(new object[] { strSortName, NowSearchWord });
                         }
                         break;
                     case 2:
@@ -159,7 +157,7 @@ namespace NewWriter
                                 TiGang_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(TiGang_RunWorkerCompleted_Handler_Local);
                             }
                             LabelTiGang.Content = "搜索中……";
-                            TiGang_BgWorker_Local.RunWorkerAsync();
+                            TiGang_BgWorker_Local.RunWorkerAsync(new object[] { strSortName, NowSearchWord });
                         }
                         break;
                     case 3:
@@ -176,7 +174,7 @@ namespace NewWriter
                                 CiYu_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(CiYu_RunWorkerCompleted_Handler_Local);
                             }
                             LabelCiYu.Content = "搜索中……";
-                            CiYu_BgWorker_Local.RunWorkerAsync();
+                            CiYu_BgWorker_Local.RunWorkerAsync(new object[] { strSortName, NowSearchWord });
                         }
                         break;
                     case 4:
@@ -193,7 +191,7 @@ namespace NewWriter
                                 JingJu_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(JingJu_RunWorkerCompleted_Handler_Local);
                             }
                             LabelJingJu.Content = "搜索中……";
-                            JingJu_BgWorker_Local.RunWorkerAsync();
+                            JingJu_BgWorker_Local.RunWorkerAsync(new object[] { strSortName, NowSearchWord });
                         }
                         break;
                     case 5:
@@ -210,7 +208,7 @@ namespace NewWriter
                                 JingDian_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(JingDian_RunWorkerCompleted_Handler_Local);
                             }
                             LabelJingDian.Content = "搜索中……";
-                            JingDian_BgWorker_Local.RunWorkerAsync();
+                            JingDian_BgWorker_Local.RunWorkerAsync(new object[] { strSortName, NowSearchWord });
                         }
                         break;
                     case 6:
@@ -227,7 +225,7 @@ namespace NewWriter
                                 FanWen_BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(FanWen_RunWorkerCompleted_Handler_Local);
                             }
                             LabelFanWen.Content = "搜索中……";
-                            FanWen_BgWorker_Local.RunWorkerAsync();
+                            FanWen_BgWorker_Local.RunWorkerAsync(new object[] { strSortName, NowSearchWord });
                         }
                         break;
                     default:
@@ -313,20 +311,16 @@ namespace NewWriter
         }
 
         /// <summary>
-        /// Runs on a pool thread and must not touch UI elements. Results go to All_List_Local and
-        /// strStatus, which the completed handler applies on the UI thread.
+        /// Runs on a pool thread and must not touch UI elements or the list bound to the grid. The
+        /// new list goes back through args.Result, which the completed handler applies on the UI
+        /// thread.
         /// </summary>
         private void All_DoWork_Handler_Local(Object sender, DoWorkEventArgs args)
         {
             try
             {
-                // The list is cleared on the worker thread and then replaced by a new instance.
-                // The grid picks up the new list only in the completed handler.
-                All_List_Local.Clear();
                 countFlag++;
-                All_List_Local = getSearchResultList_All(NowSearchWord);
-
-                strStatus = getShowStatus(All_List_Local);
+                args.Result = getSearchResultList_All((string)args.Argument);
 
                 //判断作业是否被取消  
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -336,9 +330,9 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                // On any search failure the label shows STR_ERROR. The list keeps whatever it held
-                // after Clear.
-                strStatus = STR_ERROR;
+                // On any search failure no list is handed back, so the label shows STR_ERROR and
+                // the grid keeps its rows.
+                args.Result = null;
             }
         }
 
@@ -399,15 +393,23 @@ namespace NewWriter
         }
 
         /// <summary>
-        /// Runs on the UI thread. A cancelled run leaves the grid, the label and the changed flag
-        /// untouched, so a later run still sees the tab as changed.
+        /// Runs on the UI thread. A cancelled or replaced run leaves the grid, the label and the
+        /// changed flag untouched, so a later run still sees the tab as changed.
         /// </summary>
         private void All_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == All_BgWorker_Local)
             {
                 try
                 {
+                    // A failed search leaves the grid and the changed flag as they were, so the
+                    // next refresh searches again.
+                    if (args.Result == null)
+                    {
+                        LabelAll.Content = STR_ERROR;
+                        return;
+                    }
+                    All_List_Local = (List<Object>)args.Result;
                     // ItemsSource is cleared first so the grid rebinds, even when the same list
                     // instance is assigned again.
                     dgAll.ItemsSource = null;
@@ -418,9 +420,7 @@ namespace NewWriter
                     {
                         _parentWin.IsAll_Changed_Local = false;
                     }
-                    // strStatus is a single field shared by every search worker. The label shows
-                    // whatever the most recent worker wrote.
-                    LabelAll.Content = strStatus;
+                    LabelAll.Content = getShowStatus(All_List_Local);
                 }
                 catch (Exception)
                 {
@@ -429,18 +429,16 @@ namespace NewWriter
         }
 
         /// <summary>
-        /// Uses the current NowSortId at run time, so if the tab changed meanwhile, the query uses
-        /// the new tab's sort name.
+        /// Uses the sort name and keyword handed over when the worker was queued, so a tab switch
+        /// meanwhile does not change the query.
         /// </summary>
         private void ChangShi_DoWork_Handler_Local(Object sender, DoWorkEventArgs args)
         {
             try
             {
-                ChangShi_List_Local.Clear();
                 countFlag++;
-                ChangShi_List_Local = getSearchResultList(CommonConfig.SortName[NowSortId], NowSearchWord);
-
-                strStatus = getShowStatus(ChangShi_List_Local);
+                object[] arrArg = (object[])args.Argument;
+                args.Result = getSearchResultList((string)arrArg[0], (string)arrArg[1]);
 
                 //判断作业是否被取消
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -450,7 +448,7 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                args.Result = null;
             }
         }
 
@@ -523,17 +521,23 @@ namespace NewWriter
 
         private void ChangShi_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == ChangShi_BgWorker_Local)
             {
                 try
                 {
+                    if (args.Result == null)
+                    {
+                        LabelChangShi.Content = STR_ERROR;
+                        return;
+                    }
+                    ChangShi_List_Local = (List<Object>)args.Result;
                     dgChangShi.ItemsSource = null;
                     dgChangShi.ItemsSource = ChangShi_List_Local;
                     if (_parentWin.tabLeftSort.SelectedIndex <= 0)
                     {
                         _parentWin.IsChangShi_Changed_Local = false;
                     }
-                    LabelChangShi.Content = strStatus;
+                    LabelChangShi.Content = getShowStatus(ChangShi_List_Local);
                 }
                 catch (Exception)
                 {
@@ -545,10 +549,8 @@ namespace NewWriter
         {
             try
             {
-                TiGang_List_Local.Clear();
-                TiGang_List_Local = getSearchResultList(CommonConfig.SortName[NowSortId], NowSearchWord);
-
-                strStatus = getShowStatus(TiGang_List_Local);
+                object[] arrArg = (object[])args.Argument;
+                args.Result = getSearchResultList((string)arrArg[0], (string)arrArg[1]);
 
                 //判断作业是否被取消
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -558,22 +560,28 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                args.Result = null;
             }
         }
         private void TiGang_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == TiGang_BgWorker_Local)
             {
                 try
                 {
+                    if (args.Result == null)
+                    {
+                        LabelTiGang.Content = STR_ERROR;
+                        return;
+                    }
+                    TiGang_List_Local = (List<Object>)args.Result;
                     dgTiGang.ItemsSource = null;
                     dgTiGang.ItemsSource = TiGang_List_Local;
                     if (_parentWin.tabLeftSort.SelectedIndex <= 0)
                     {
                         _parentWin.IsTiGang_Changed_Local = false;
                     }
-                    LabelTiGang.Content = strStatus;
+                    LabelTiGang.Content = getShowStatus(TiGang_List_Local);
                 }
                 catch (Exception)
                 {
@@ -585,10 +593,8 @@ namespace NewWriter
         {
             try
             {
-                CiYu_List_Local.Clear();
-                CiYu_List_Local = getSearchResultList(CommonConfig.SortName[NowSortId], NowSearchWord);
-
-                strStatus = getShowStatus(CiYu_List_Local);
+                object[] arrArg = (object[])args.Argument;
+                args.Result = getSearchResultList((string)arrArg[0], (string)arrArg[1]);
 
                 //判断作业是否被取消
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -598,22 +604,28 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                args.Result = null;
             }
         }
         private void CiYu_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == CiYu_BgWorker_Local)
             {
                 try
                 {
+                    if (args.Result == null)
+                    {
+                        LabelCiYu.Content = STR_ERROR;
+                        return;
+                    }
+                    CiYu_List_Local = (List<Object>)args.Result;
                     dgCiYu.ItemsSource = null;
                     dgCiYu.ItemsSource = CiYu_List_Local;
                     if (_parentWin.tabLeftSort.SelectedIndex <= 0)
                     {
                         _parentWin.IsCiYu_Changed_Local = false;
                     }
-                    LabelCiYu.Content = strStatus;
+                    LabelCiYu.Content = getShowStatus(CiYu_List_Local);
                 }
                 catch (Exception)
                 {
@@ -624,10 +636,8 @@ namespace NewWriter
         {
             try
             {
-                JingJu_List_Local.Clear();
-                JingJu_List_Local = getSearchResultList(CommonConfig.SortName[NowSortId], NowSearchWord);
-
-                strStatus = getShowStatus(JingJu_List_Local);
+                object[] arrArg = (object[])args.Argument;
+                args.Result = getSearchResultList((string)arrArg[0], (string)arrArg[1]);
 
                 //判断作业是否被取消
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -637,22 +647,28 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                args.Result = null;
             }
         }
         private void JingJu_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == JingJu_BgWorker_Local)
             {
                 try
                 {
+                    if (args.Result == null)
+                    {
+                        LabelJingJu.Content = STR_ERROR;
+                        return;
+                    }
+                    JingJu_List_Local = (List<Object>)args.Result;
                     dgJingJu.ItemsSource = null;
                     dgJingJu.ItemsSource = JingJu_List_Local;
                     if (_parentWin.tabLeftSort.SelectedIndex <= 0)
                     {
                         _parentWin.IsJingJu_Changed_Local = false;
                     }
-                    LabelJingJu.Content = strStatus;
+                    LabelJingJu.Content = getShowStatus(JingJu_List_Local);
                 }
                 catch (Exception)
                 {
@@ -664,10 +680,8 @@ namespace NewWriter
         {
             try
             {
-                JingDian_List_Local.Clear();
-                JingDian_List_Local = getSearchResultList(CommonConfig.SortName[NowSortId], NowSearchWord);
-
-                strStatus = getShowStatus(JingDian_List_Local);
+                object[] arrArg = (object[])args.Argument;
+                args.Result = getSearchResultList((string)arrArg[0], (string)arrArg[1]);
 
                 //判断作业是否被取消
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -677,22 +691,28 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                args.Result = null;
             }
         }
         private void JingDian_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == JingDian_BgWorker_Local)
             {
                 try
                 {
+                    if (args.Result == null)
+                    {
+                        LabelJingDian.Content = STR_ERROR;
+                        return;
+                    }
+                    JingDian_List_Local = (List<Object>)args.Result;
                     dgJingDian.ItemsSource = null;
                     dgJingDian.ItemsSource = JingDian_List_Local;
                     if (_parentWin.tabLeftSort.SelectedIndex <= 0)
                     {
                         _parentWin.IsJingDian_Changed_Local = false;
                     }
-                    LabelJingDian.Content = strStatus;
+                    LabelJingDian.Content = getShowStatus(JingDian_List_Local);
                 }
                 catch (Exception)
                 {
@@ -703,10 +723,8 @@ namespace NewWriter
         {
             try
             {
-                FanWen_List_Local.Clear();
-                FanWen_List_Local = getSearchResultList(CommonConfig.SortName[NowSortId], NowSearchWord);
-
-                strStatus = getShowStatus(FanWen_List_Local);
+                object[] arrArg = (object[])args.Argument;
+                args.Result = getSearchResultList((string)arrArg[0], (string)arrArg[1]);
 
                 //判断作业是否被取消
                 if ((sender as BackgroundWorker).CancellationPending)
@@ -716,22 +734,28 @@ namespace NewWriter
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                args.Result = null;
             }
         }
         private void FanWen_RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
-            if (!args.Cancelled)
+            if (!args.Cancelled && sender == FanWen_BgWorker_Local)
             {
                 try
                 {
+                    if (args.Result == null)
+                    {
+                        LabelFanWen.Content = STR_ERROR;
+                        return;
+                    }
+                    FanWen_List_Local = (List<Object>)args.Result;
                     dgFanWen.ItemsSource = null;
                     dgFanWen.ItemsSource = FanWen_List_Local;
                     if (_parentWin.tabLeftSort.SelectedIndex <= 0)
                     {
                         _parentWin.IsFanWen_Changed_Local = false;
                     }
-                    LabelFanWen.Content = strStatus;
+                    LabelFanWen.Content = getShowStatus(FanWen_List_Local);
                 }
                 catch (Exception)
                 {
@@ -859,8 +883,8 @@ namespace NewWriter
         }
 
         /// <summary>
-        /// Set on the UI thread just before BgWorker_Delete starts, then read by
-        /// DoWork_Handler_Delete on the worker thread.
+        /// Set on the UI thread and handed to BgWorker_Delete with RunWorkerAsync, so a later
+        /// delete cannot change the key of one still running.
         /// </summary>
         int intScId_Delete = 0;
 
@@ -875,11 +899,14 @@ namespace NewWriter
             {
                 SQLiteHelper _helper = new SQLiteHelper();
                 _helper.DeleteValuesAND("wr_sucai_local",
-                    new string[] { "sc_id" }, new string[] { intScId_Delete.ToString() }, new string[] { "=" });
+                    new string[] { "sc_id" }, new string[] { args.Argument.ToString() }, new string[] { "=" });
                 _helper.CloseConnection();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The failure goes back to the completed handler, which shows it instead of the
+                // success tip.
+                args.Result = ex;
             }
         }
 
@@ -892,6 +919,12 @@ namespace NewWriter
         {
             try
             {
+                // The row was not deleted, so nothing is refreshed.
+                if (args.Result is Exception)
+                {
+                    MessageTipsUtil.Show("删除失败", 1000, false);
+                    return;
+                }
                 // The success tip is shown for 600 ms.
                 MessageTipsUtil.Show("删除成功", 600, false);
                 _parentWin.IsAll_Changed_Local = true;
@@ -952,9 +985,9 @@ namespace NewWriter
                     BgWorker_Delete.DoWork += new DoWorkEventHandler(DoWork_Handler_Delete);
                     BgWorker_Delete.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted_Handler_Delete);
                 }
-                // The delete is started after intScId_Delete is set, so the worker reads the key
-                // for this row.
-                BgWorker_Delete.RunWorkerAsync();
+                // The key for this row is handed over with the start, so the worker deletes this
+                // row even if another delete starts meanwhile.
+                BgWorker_Delete.RunWorkerAsync(intScId_Delete);
 
             }
             catch (Exception)

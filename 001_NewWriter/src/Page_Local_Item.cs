@@ -17,7 +17,7 @@ namespace NewWriter
         /// <summary>
         /// Lists saved snippets of the sort CommonConfig.SortName[0] that contain every keyword.
         /// The search runs on this worker and the grid is filled on the UI thread when it
-        /// completes.
+        /// completes. Only the worker started last may fill it.
         /// </summary>
         private BackgroundWorker BgWorker_Local = new BackgroundWorker();
         private List<DgSearchContent> dgSearchContents = new List<DgSearchContent>();
@@ -51,7 +51,8 @@ namespace NewWriter
             if (_parentWin.IsChangShi_Changed_Local)
             {
                 // RunWorkerAsync throws InvalidOperationException on a busy worker, so a fresh
-                // worker is wired up with the same handlers.
+                // worker is wired up with the same handlers. The replaced worker still completes,
+                // but its completed handler drops its result.
                 if (BgWorker_Local.IsBusy)
                 {
                     BgWorker_Local = null;
@@ -63,7 +64,9 @@ namespace NewWriter
                     BgWorker_Local.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted_Handler_Local);
                 }
                 LabelStatus.Content = "搜索中……";
-                BgWorker_Local.RunWorkerAsync();
+                // The keyword is handed over now, so a later RefreshContent cannot change this
+                // search.
+                BgWorker_Local.RunWorkerAsync(NowSearchWord);
             }
         }
 
@@ -71,16 +74,16 @@ namespace NewWriter
         {
             try
             {
-                dgSearchContents.Clear();
-                // The results are built in a new list on the worker thread and only bound to the
-                // grid in the completion handler.
-                dgSearchContents = getSearchResultList(CommonConfig.SortName[0], NowSearchWord);
-                strStatus = getShowStatus(dgSearchContents);
+                // The results are built in a new list on the worker thread and handed back through
+                // args.Result. The list bound to the grid is only replaced in the completion
+                // handler.
+                args.Result = getSearchResultList(CommonConfig.SortName[0], (String)args.Argument);
 
             }
             catch (Exception)
             {
-                strStatus = STR_ERROR;
+                // A failed search hands back no list, so the completion handler shows STR_ERROR.
+                args.Result = null;
                 return;
 
             }
@@ -144,6 +147,20 @@ namespace NewWriter
 
         private void RunWorkerCompleted_Handler_Local(object sender, RunWorkerCompletedEventArgs args)
         {
+            // A worker replaced by a later RefreshContent must not overwrite the newer results.
+            if (sender != BgWorker_Local)
+            {
+                return;
+            }
+            // A failed search leaves the grid and the changed flag as they were, so the next
+            // RefreshContent searches again.
+            if (args.Result == null)
+            {
+                LabelStatus.Content = STR_ERROR;
+                return;
+            }
+            dgSearchContents = (List<DgSearchContent>)args.Result;
+            strStatus = getShowStatus(dgSearchContents);
             //设置列表
             dgGrid.ItemsSource = null;
             dgGrid.ItemsSource = dgSearchContents;
@@ -158,6 +175,11 @@ namespace NewWriter
         private void MenuItem_Click_Copy(object sender, RoutedEventArgs e)
         {
             object item = dgGrid.SelectedItem;
+            // With no row selected there is nothing to copy.
+            if (item == null)
+            {
+                return;
+            }
             String strText = ((TextBlock)dgGrid.Columns[1].GetCellContent(item)).Text.ToString();
 
             System.Windows.Clipboard.SetDataObject(strText);
@@ -173,6 +195,11 @@ namespace NewWriter
         private void MenuItem_Click_Delete(object sender, RoutedEventArgs e)
         {
             object item = dgGrid.SelectedItem;
+            // With no row selected there is nothing to delete.
+            if (item == null)
+            {
+                return;
+            }
             // The grid shows only the display Id, so it is mapped back to sc_id through the result
             // list. If no row matches, sc_id stays 0.
             String strId = ((TextBlock)dgGrid.Columns[0].GetCellContent(item)).Text.ToString();
@@ -191,6 +218,7 @@ namespace NewWriter
             sql.CloseConnection();
 
             // Every local page is marked stale, so each re-queries on its next refresh.
+            _parentWin.IsAll_Changed_Local = true;
             _parentWin.IsChangShi_Changed_Local = true;
             _parentWin.IsTiGang_Changed_Local = true;
             _parentWin.IsCiYu_Changed_Local = true;

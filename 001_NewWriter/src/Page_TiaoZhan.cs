@@ -36,12 +36,12 @@ namespace NewWriter
         {
             NowSearchWord = strSearch;
 
-            LabelTiaoZhan_Web.Content = "搜索中……";
             if (_parentWin.IsTiaoZhan_Changed_Web)
             {
+                LabelTiaoZhan_Web.Content = "搜索中……";
                 // CancelAsync only sets CancellationPending. The old worker keeps running, and
-                // because it is cancelled its completion changes nothing. A busy worker cannot be
-                // restarted, so a new one gets the same handlers.
+                // its completion changes nothing, as it is cancelled or no longer the current
+                // worker. A busy worker cannot be restarted, so a new one gets the same handlers.
                 if (TiaoZhan_BgWorker_Web.IsBusy)
                 {
                     TiaoZhan_BgWorker_Web.CancelAsync();
@@ -53,14 +53,15 @@ namespace NewWriter
                     TiaoZhan_BgWorker_Web.DoWork += new DoWorkEventHandler(TiaoZhan_DoWork_Handler_Web);
                     TiaoZhan_BgWorker_Web.RunWorkerCompleted += new RunWorkerCompletedEventHandler(TiaoZhan_RunWorkerCompleted_Handler_Web);
                 }
-                TiaoZhan_BgWorker_Web.RunWorkerAsync();
+                TiaoZhan_BgWorker_Web.RunWorkerAsync(NowSearchWord);
             }
         }
 
         private void TiaoZhan_DoWork_Handler_Web(object sender, DoWorkEventArgs args)
         {
-            // The list is cleared first, so a failed or empty search leaves it empty.
-            TiaoZhan_List_Web.Clear();
+            // The keyword comes in as the argument; the list and status go back as the result,
+            // with no list when the search failed.
+            String strSearch = (String)args.Argument;
             BackgroundWorker worker = sender as BackgroundWorker;
             try
             {
@@ -74,7 +75,7 @@ namespace NewWriter
                 //对wc进行处理，使用凭证，代理服务器，自定义报头等等
                 wc.Credentials = CredentialCache.DefaultCredentials;
                 //创建请求URl
-                String strUrl = UrlUtil.strGetTiaoZhanUrl(NowSearchWord);
+                String strUrl = UrlUtil.strGetTiaoZhanUrl(strSearch);
 
                 //下载URl地址源码至字节数组
                 byte[] buffer = wc.DownloadData(strUrl);
@@ -85,19 +86,18 @@ namespace NewWriter
                     return;
                 }
                 TiaoZhanResultUtil result = Newtonsoft.Json.JsonConvert.DeserializeObject<TiaoZhanResultUtil>(strGet);
-                // A total of zero or less keeps the list empty and shows the no-result message.
+                // A total of zero or less gives an empty list and the no-result message.
                 if (result.total > 0)
                 {
-                    TiaoZhan_List_Web = result.result;
-                    strStatus = getStrShow(result.total, NowSearchWord);
+                    args.Result = new object[] { result.result, getStrShow(result.total, strSearch) };
 
                 }
                 else
                 {
-                    strStatus = "没有找到相关结果";
+                    args.Result = new object[] { new List<TiaoZhanItem>(), "没有找到相关结果" };
                 }
-                // A run cancelled this late still set the list and status, but the completion
-                // handler ignores them.
+                // A run cancelled this late still hands back the list and status, but the
+                // completion handler ignores them.
                 if (worker.CancellationPending)
                 {
                     args.Cancel = true;
@@ -106,8 +106,8 @@ namespace NewWriter
             catch (Exception)
             {
                 // This run is not marked cancelled, so the completion handler shows this message
-                // with the empty list.
-                strStatus = "网络异常！！！";
+                // with an empty list.
+                args.Result = new object[] { null, "网络异常！！！" };
                 return;
             }
 
@@ -139,16 +139,23 @@ namespace NewWriter
 
         private void TiaoZhan_RunWorkerCompleted_Handler_Web(object sender, RunWorkerCompletedEventArgs args)
         {
-            // Only a run that was not cancelled updates the grid, label and flag.
-            if (!args.Cancelled)
+            // Only the current worker's run that was not cancelled updates the grid, label and flag.
+            if (!args.Cancelled && sender == TiaoZhan_BgWorker_Web)
             {
                 try
                 {
+                    object[] arrResult = (object[])args.Result;
+                    TiaoZhan_List_Web = arrResult[0] as List<TiaoZhanItem> ?? new List<TiaoZhanItem>();
+                    strStatus = (String)arrResult[1];
                     dgTiaoZhan.ItemsSource = null;
                     dgTiaoZhan.ItemsSource = TiaoZhan_List_Web;
                     LabelTiaoZhan_Web.Content = strStatus;
                     // Clearing the flag skips refetching until the main window marks the search
-                    // changed.
+                    // changed. A failed run keeps it set, so the next refresh fetches again.
+                    if (arrResult[0] == null)
+                    {
+                        return;
+                    }
                     _parentWin.IsTiaoZhan_Changed_Web = false;
                 }
                 catch (Exception)

@@ -52,13 +52,13 @@ namespace NewWriter
 
         BackgroundWorker WorkList_BgWorker_BindDetail = new BackgroundWorker();
         /// <summary>
-        /// Value written to is_done by the CheckChange worker: 1 when a task is ticked done, 0 when
-        /// it is unticked.
+        /// Value for is_done handed to the CheckChange worker with the row's id: 1 when a task is
+        /// ticked done, 0 when it is unticked.
         /// </summary>
         private int intIsDone = 0;
         /// <summary>
-        /// Id of the task whose detail is shown. The detail and save workers read this field when
-        /// they run, not when they are started; the tick worker gets its row as its argument.
+        /// Id of the task whose detail is shown. The detail, save and tick workers get their row
+        /// as their argument when they are started.
         /// </summary>
         private long longListId = 0;
 
@@ -68,9 +68,11 @@ namespace NewWriter
         BackgroundWorker WorkList_BgWorker_CheckChange = new BackgroundWorker();
 
         /// <summary>
-        /// Highest list_id seen in either list. New-task lookup fetches only rows above it.
+        /// Highest list_id seen in either list. New-task lookup fetches only rows above it. The
+        /// two loaders compare and write it under objMaxIdLock.
         /// </summary>
         private int intMaxId = 0;
+        private readonly object objMaxIdLock = new object();
 
         public Page_WorkList()
         {
@@ -181,20 +183,23 @@ namespace NewWriter
 
                     // Kept across both loaders so it ends up as the maximum over the whole table
                     // as loaded.
-                    if (intMaxId < item.Id)
+                    lock (objMaxIdLock)
                     {
-                        intMaxId = item.Id;
+                        if (intMaxId < item.Id)
+                        {
+                            intMaxId = item.Id;
+                        }
                     }
 
                     total_ondo++;
                 }
 
                 sqLiteHelper_wrap.CloseConnection();
-
+                args.Result = true;
             }
             catch (Exception e)
             {
-               
+                // No result is handed back, so the completion handler shows the failure tip.
             }
         }
 
@@ -206,6 +211,12 @@ namespace NewWriter
             this.lvWorkList_OnDo.ItemsSource = List_WorkList_OnDo;
 
             setTopStatus();
+
+            // A failed load is told to the user, as the list and counts may then be partial.
+            if (args.Result == null)
+            {
+                MessageTipsUtil.Show("出现错误，请稍后再试", 1000, false);
+            }
 
             IsWorkList_Changed = false;
 
@@ -248,9 +259,12 @@ namespace NewWriter
                     item.Title = drList["title"].ToString();
 
                    
-                    if (intMaxId < item.Id)
+                    lock (objMaxIdLock)
                     {
-                        intMaxId = item.Id;
+                        if (intMaxId < item.Id)
+                        {
+                            intMaxId = item.Id;
+                        }
                     }
 
                     item.IsChecked = true;
@@ -261,10 +275,11 @@ namespace NewWriter
                 }
 
                 sqLiteHelper_wrap.CloseConnection();
+                args.Result = true;
             }
             catch (Exception e)
             {
-
+                // No result is handed back, so the completion handler shows the failure tip.
             }
         }
 
@@ -274,6 +289,11 @@ namespace NewWriter
             this.lvWorkList_Done.ItemsSource = List_WorkList_Done;
 
             setTopStatus();
+
+            if (args.Result == null)
+            {
+                MessageTipsUtil.Show("出现错误，请稍后再试", 1000, false);
+            }
 
             IsWorkList_Changed = false;
 
@@ -356,7 +376,8 @@ namespace NewWriter
 
                 setTopStatus();
 
-                // Must be set before the worker starts, because the worker reads it when it runs.
+                // Handed to the worker with the row's id, so a later tick cannot change this run's
+                // value.
                 intIsDone = 1;
 
                 // A running BackgroundWorker cannot be started again. Replacing it lets this
@@ -371,7 +392,7 @@ namespace NewWriter
                     this.WorkList_BgWorker_CheckChange.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_CheckChanged);
                 }
 
-                WorkList_BgWorker_CheckChange.RunWorkerAsync(longCheckedId);
+                WorkList_BgWorker_CheckChange.RunWorkerAsync(new object[] { longCheckedId, intIsDone });
 
 
                // A row taken from the top scrolls the column home; otherwise the row that was
@@ -382,7 +403,7 @@ namespace NewWriter
                }
                else
                {
-                  lvWorkList_Done.ScrollIntoView(item_up);
+                  lvWorkList_OnDo.ScrollIntoView(item_up);
                }
 
             }
@@ -444,7 +465,7 @@ namespace NewWriter
 
                 setTopStatus();
 
-                // Set before the worker starts for the same reason as in the open-list handler.
+                // Handed to the worker with the row's id, as in the open-list handler.
                 intIsDone = 0;
 
                 if (WorkList_BgWorker_CheckChange.IsBusy)
@@ -457,7 +478,7 @@ namespace NewWriter
                     this.WorkList_BgWorker_CheckChange.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_CheckChanged);
                 }
 
-                WorkList_BgWorker_CheckChange.RunWorkerAsync(longCheckedId);
+                WorkList_BgWorker_CheckChange.RunWorkerAsync(new object[] { longCheckedId, intIsDone });
 
 
 
@@ -480,26 +501,32 @@ namespace NewWriter
         {
               try
                 {
+                    // The argument holds the row's id and its is_done value.
+                    object[] arrArgument = (object[])args.Argument;
                     SQLiteHelper sqLiteHelper_wrap = new SQLiteHelper();
                     String[] arrFiled = { "is_done", "is_save","done_time" };
                     // The "s" format is yyyy-MM-ddTHH:mm:ss. Sorting this text gives the same
                     // order as sorting by time, which the "order by done_time desc" queries rely
                     // on.
-                    String[] arrValue = {intIsDone.ToString(),"0", DateTime.Now.ToString("s")};
-                    sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", args.Argument.ToString(), "=");
+                    String[] arrValue = {arrArgument[1].ToString(),"0", DateTime.Now.ToString("s")};
+                    sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", arrArgument[0].ToString(), "=");
 
                     sqLiteHelper_wrap.CloseConnection();
-
+                    args.Result = true;
                 }
                 catch (Exception e)
                 {
-              
+                    // No result is handed back, so the completion handler shows the failure tip.
                 }
         }
 
         private void WorkList_RunWorkerCompleted_Handler_CheckChanged(object sender, RunWorkerCompletedEventArgs args)
         {
-           
+            // The row has already moved on screen; a failed write is told to the user.
+            if (args.Result == null)
+            {
+                MessageTipsUtil.Show("出现错误，请稍后再试", 1000, false);
+            }
         }
 
         private void Label_MouseDown_Done(object sender, MouseButtonEventArgs e)
@@ -526,7 +553,7 @@ namespace NewWriter
                 this.WorkList_BgWorker_BindDetail.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_BindDetail);
             }
 
-            WorkList_BgWorker_BindDetail.RunWorkerAsync();
+            WorkList_BgWorker_BindDetail.RunWorkerAsync(longListId);
         }
 
         private void BindWorkListDetail_ById(long wl_id)
@@ -543,7 +570,7 @@ namespace NewWriter
                 this.WorkList_BgWorker_BindDetail.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_BindDetail);
             }
 
-            WorkList_BgWorker_BindDetail.RunWorkerAsync();
+            WorkList_BgWorker_BindDetail.RunWorkerAsync(longListId);
         }
 
 
@@ -553,16 +580,16 @@ namespace NewWriter
             try
             {
                 SQLiteHelper sqLiteHelper_wrap = new SQLiteHelper();
-                // The id is a long, so the concatenated text is always a plain number.
-                String strSQL_wrap = "SELECT  title,content  FROM wr_worklist  where list_id=" + this.longListId.ToString();
+                // The id is the long handed over at start, so the concatenated text is always a
+                // plain number.
+                String strSQL_wrap = "SELECT  title,content  FROM wr_worklist  where list_id=" + args.Argument.ToString();
                 SQLiteDataReader drList = sqLiteHelper_wrap.ExecuteQuery(strSQL_wrap);
 
-                // When no row matches, the title and content from the previous load stay in the
-                // fields.
+                // When no row matches, no result is handed back and the title and content from the
+                // previous load stay in the fields.
                 if (drList.Read())
                 {
-                    strTitle_Detail = drList["title"].ToString();
-                    strContent_Detail = drList["content"].ToString();
+                    args.Result = new object[] { drList["title"].ToString(), drList["content"].ToString() };
                 }
 
                 sqLiteHelper_wrap.CloseConnection();
@@ -576,6 +603,18 @@ namespace NewWriter
 
         private void WorkList_RunWorkerCompleted_Handler_BindDetail(object sender, RunWorkerCompletedEventArgs args)
         {
+            // A worker replaced by a later click shows nothing, so the boxes always hold the
+            // current id's task.
+            if (sender != WorkList_BgWorker_BindDetail)
+            {
+                return;
+            }
+            if (args.Result != null)
+            {
+                strTitle_Detail = (string)((object[])args.Result)[0];
+                strContent_Detail = (string)((object[])args.Result)[1];
+            }
+
             // Content is stored as plain text and shown as one paragraph; no formatting is kept.
             this.TbWorkList_Title.Text = strTitle_Detail;
 
@@ -680,8 +719,8 @@ namespace NewWriter
                 }
 
 
-                // Same replace-if-busy rule as the tick handlers. The new worker reads
-                // strTitle_Update and strContent_Update as they are when it runs.
+                // Same replace-if-busy rule as the tick handlers. The worker gets the id, title and
+                // text as they are now, so a later click or save cannot change what it writes.
                 if (WorkList_BgWorker_SaveUpdate.IsBusy)
                 {
                     WorkList_BgWorker_SaveUpdate = null;
@@ -692,11 +731,7 @@ namespace NewWriter
                     this.WorkList_BgWorker_SaveUpdate.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkList_RunWorkerCompleted_Handler_SaveUpdate);
                 }
 
-                WorkList_BgWorker_SaveUpdate.RunWorkerAsync();
-
-                // Shown as soon as the worker starts, before the database write finishes; errors
-                // inside the worker are swallowed and never reach this message.
-                MessageTipsUtil.Show("保存成功", 800, false);
+                WorkList_BgWorker_SaveUpdate.RunWorkerAsync(new object[] { longListId, strTitle_Update, strContent_Update });
             }
             catch (Exception e)
             {
@@ -708,23 +743,31 @@ namespace NewWriter
         {
             try
             {
+                // The argument holds the id, title and text taken when Save was clicked.
+                object[] arrArgument = (object[])args.Argument;
                 SQLiteHelper sqLiteHelper_wrap = new SQLiteHelper();
                 String[] arrFiled = { "title", "content","is_save" };
-                String[] arrValue = { strTitle_Update, strContent_Update, "0" };
-                sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", this.longListId.ToString(), "=");
+                String[] arrValue = { (String)arrArgument[1], (String)arrArgument[2], "0" };
+                sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", arrArgument[0].ToString(), "=");
 
                 sqLiteHelper_wrap.CloseConnection();
-              
+                args.Result = true;
             }
             catch (Exception e)
             {
-           
+                // No result is handed back, so the completion handler shows the failure tip.
             }
         }
 
         private void WorkList_RunWorkerCompleted_Handler_SaveUpdate(object sender, RunWorkerCompletedEventArgs args)
         {
-
+            // Shown once the database write has finished.
+            if (args.Result == null)
+            {
+                MessageTipsUtil.Show("出现错误，请稍后再试", 1000, false);
+                return;
+            }
+            MessageTipsUtil.Show("保存成功", 800, false);
         }
 
 

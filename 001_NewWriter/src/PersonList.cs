@@ -22,8 +22,11 @@ namespace NewWriter
             {
 
                 get { return _name; }
-                // No change notification is raised here, so bound views keep the old name.
-                set { _name = value; }
+                set
+                {
+                    _name = value;
+                    NotifyPropertyChanged("Name");
+                }
             }
             public string Sex
             {

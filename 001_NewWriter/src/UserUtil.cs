@@ -27,8 +27,9 @@ namespace NewWriter
             SQLiteHelper oSQLiteHelper = new SQLiteHelper();
             // Deleting this machine's rows first keeps a single stored login per machine code.
             oSQLiteHelper.DeleteValuesAND("user", new string[] { "macaddress" }, new string[] { strMacAddress_Temp }, new string[] { "=" });
+            // 密码不写入本地数据库
             oSQLiteHelper.InsertValues_WithC("user", "userid,email,pwd,macaddress,sort,improve_time",
-                new string[] { longUserId_Temp.ToString(), strEmail_Temp, strPwd_Temp, strMacAddress_Temp, strSort, strImproveTime });
+                new string[] { longUserId_Temp.ToString(), strEmail_Temp, "", strMacAddress_Temp, strSort, strImproveTime });
             longUserId = longUserId_Temp;
             strEmail = strEmail_Temp;
             strPwd = strPwd_Temp;
