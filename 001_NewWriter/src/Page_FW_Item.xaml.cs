@@ -299,8 +299,6 @@ namespace NewWriter
                     stream.Write(bArr, 0, size);
                     size = responseStream.Read(bArr, 0, (int)bArr.Length);
                 }
-                stream.Close();
-                responseStream.Close();
             }
             File.Move(path + ".tmp", path);
             return path;
@@ -415,7 +413,6 @@ namespace NewWriter
         //恢复文本框文字
         private string strContentRtf = "";
         private string strLocalRtf = "";
-        private string strLocalWord = "";
 
         //异步线程函数                    ===============  异步执行线程保存范文内容 开始 ===============           
         private string strContentTxt = "";
