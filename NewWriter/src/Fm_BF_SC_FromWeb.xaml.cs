@@ -38,14 +38,14 @@ namespace NewWriter
         public Fm_BF_SC_FromWeb()
         {
             InitializeComponent();
-            BindBackgroudWorker();
+            BindBackgroundWorker();
 
         }        
 
         /// <summary>
         /// 绑定后台程序
         /// </summary>
-        private void BindBackgroudWorker()
+        private void BindBackgroundWorker()
         {
             BgWorker_GetUpdate.WorkerReportsProgress = true;
             BgWorker_GetUpdate.WorkerSupportsCancellation = true;

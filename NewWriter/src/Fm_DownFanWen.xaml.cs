@@ -40,10 +40,10 @@ namespace NewWriter
         public Fm_DownFanWen()
         {
             InitializeComponent();
-            BindBackgroudWorker();
+            BindBackgroundWorker();
         }
 
-        private void BindBackgroudWorker()
+        private void BindBackgroundWorker()
         {
             BgWorker_GetUpdate.WorkerReportsProgress = true;
             BgWorker_GetUpdate.WorkerSupportsCancellation = true;

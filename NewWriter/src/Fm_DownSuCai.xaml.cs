@@ -46,10 +46,10 @@ namespace NewWriter
         public Fm_DownSuCai()
         {
             InitializeComponent();
-            BindBackgroudWorker();
+            BindBackgroundWorker();
         }
 
-        private void BindBackgroudWorker() {
+        private void BindBackgroundWorker() {
             BgWorker_GetUpdate.WorkerReportsProgress = true;
             BgWorker_GetUpdate.WorkerSupportsCancellation = true;
             BgWorker_GetUpdate.DoWork += new DoWorkEventHandler(DoWork_Handler_GetUpdate);

@@ -155,10 +155,10 @@ namespace NewWriter
 
         private void BtnSelectFile_Click(object sender, RoutedEventArgs e)
         {
-            showSlelectFileDialog();
+            showSelectFileDialog();
         }
 
-        private void showSlelectFileDialog()
+        private void showSelectFileDialog()
         {
             OpenFileDialog ofd = new OpenFileDialog();
             ofd.RestoreDirectory = true;//关闭时恢复工作目录，模板和缓存按工作目录查找
@@ -190,7 +190,7 @@ namespace NewWriter
                 TextRange tr = new TextRange(RtbContent.Document.ContentStart, RtbContent.Document.ContentEnd);
                 string text = tr.Text.ToString();
 
-                string content_rtf_silverlight = ZipHelper.GZipCompressString(
+                string strContent_Rtf = ZipHelper.GZipCompressString(
                 RtfUtil.SaveToString_Rtf(this.RtbContent));
 
 
@@ -200,7 +200,7 @@ namespace NewWriter
                 sh.InsertValues_WithC(
                                    "wr_fanwen_local",//表名
                                    "title,content,content_rtf,md5,creater_id,create_time",
-                                   new string[] { title, text, content_rtf_silverlight, strMd5, UserUtil.longUserId.ToString(), DateTime.Now.ToLocalTime().ToString("s") }
+                                   new string[] { title, text, strContent_Rtf, strMd5, UserUtil.longUserId.ToString(), DateTime.Now.ToLocalTime().ToString("s") }
                                 );
                 sh.CloseConnection();
                 this.totalInsert++;
@@ -250,7 +250,7 @@ namespace NewWriter
 
         private void tbTitle_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            showSlelectFileDialog();
+            showSelectFileDialog();
         }
 
 

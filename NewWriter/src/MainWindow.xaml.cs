@@ -138,7 +138,7 @@ namespace NewWriter
             UserUtil.ReadLoginInfoFromLocal();
             // Handlers must be attached before either worker is started, or the web refresh would
             // finish with no completion step.
-            BindBackgroudWorker();
+            BindBackgroundWorker();
             // The local check gives an immediate status from stored data; the web check below then
             // corrects it once the server answers.
             CheckImproveInfo_Local();
@@ -470,7 +470,7 @@ namespace NewWriter
         /// Only the message worker reports progress; the web info worker has no progress handler
         /// attached.
         /// </summary>
-        private void BindBackgroudWorker()
+        private void BindBackgroundWorker()
         {
             BgWorker_GetWebInfo.WorkerReportsProgress = true;
             BgWorker_GetWebInfo.WorkerSupportsCancellation = true;

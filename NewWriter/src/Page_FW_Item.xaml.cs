@@ -195,7 +195,7 @@ namespace NewWriter
                     try
                     {
                         RtbContent.Document.Blocks.Clear();
-                        RtfUtil.LoadTFR_FromString(this.RtbContent, strContentRtf);
+                        RtfUtil.LoadRtf_FromString(this.RtbContent, strContentRtf);
                         BtnSave.IsEnabled = true;
                         RtbContent.ScrollToHome();
                     }
@@ -312,13 +312,13 @@ namespace NewWriter
             // downloaded, so saving stays disabled.
             if(!UserUtil.HasLogin()){
                 string nl_rtf = System.Environment.CurrentDirectory + @"\template\h_nl.rtf";
-                RtfUtil.LoadTFR_FromFile(RtbContent, System.Environment.CurrentDirectory + @"\template\h_nl.rtf");
+                RtfUtil.LoadRtf_FromFile(RtbContent, System.Environment.CurrentDirectory + @"\template\h_nl.rtf");
                 return;
             }
             if (!UserUtil.IsVip())
             {
                 string nl_rtf = System.Environment.CurrentDirectory + @"\template\h_nl.rtf";
-                RtfUtil.LoadTFR_FromFile(RtbContent, System.Environment.CurrentDirectory + @"\template\h_nl.rtf");
+                RtfUtil.LoadRtf_FromFile(RtbContent, System.Environment.CurrentDirectory + @"\template\h_nl.rtf");
                 return;
             }
             try

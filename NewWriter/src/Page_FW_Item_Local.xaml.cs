@@ -108,7 +108,7 @@ namespace NewWriter
                     return;
                 }
                 strContentRtf = (string)args.Result;
-                RtfUtil.LoadTFR_FromString(this.RtbContent, strContentRtf);
+                RtfUtil.LoadRtf_FromString(this.RtbContent, strContentRtf);
                 RtbContent.ScrollToHome();
                 BtnDelete.IsEnabled = true;
             }

@@ -69,7 +69,7 @@ namespace NewWriter
         public Page_FanWen()
         {
             InitializeComponent();
-            BindBackgroudWorker();
+            BindBackgroundWorker();
         }
 
         //绑定页面
@@ -102,7 +102,7 @@ namespace NewWriter
 
 
         //绑定搜索---Start
-        private void BindBackgroudWorker()
+        private void BindBackgroundWorker()
         {
             BgWorker_Local.WorkerReportsProgress = false;
             BgWorker_Local.WorkerSupportsCancellation = true;
@@ -451,9 +451,9 @@ namespace NewWriter
                             {
                                 // The path is relative to the process working directory, not the
                                 // executable folder.
-                                string strXmlPath = System.Environment.CurrentDirectory + "\\template\\qg.rtf";
-                                string strRtfContent = System.IO.File.ReadAllText(strXmlPath);
-                                RtfUtil.LoadTFR_FromString(RtbQiuGao, strRtfContent);
+                                string strRtfPath = System.Environment.CurrentDirectory + "\\template\\qg.rtf";
+                                string strRtfContent = System.IO.File.ReadAllText(strRtfPath);
+                                RtfUtil.LoadRtf_FromString(RtbQiuGao, strRtfContent);
                             }
                             catch (Exception)
                             {

@@ -35,7 +35,7 @@ namespace NewWriter
         static string STR_ERROR = "搜索异常，请下载正版程序！！！";
 
         /// <summary>
-        /// A single worker for deletions. Its handlers are attached in BindBackgroudWorker and
+        /// A single worker for deletions. Its handlers are attached in BindBackgroundWorker and
         /// again whenever it is replaced.
         /// </summary>
         BackgroundWorker BgWorker_Delete = new BackgroundWorker();
@@ -71,7 +71,7 @@ namespace NewWriter
         public Page_Local()
         {
             InitializeComponent();
-            BindBackgroudWorker();
+            BindBackgroundWorker();
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace NewWriter
         /// <summary>
         /// 绑定BackgroundWorker
         /// </summary>
-        private void BindBackgroudWorker()
+        private void BindBackgroundWorker()
         {
             BgWorker_Delete.WorkerReportsProgress = false;
             BgWorker_Delete.WorkerSupportsCancellation = true;

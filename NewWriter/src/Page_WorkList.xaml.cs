@@ -504,12 +504,12 @@ namespace NewWriter
                     // The argument holds the row's id and its is_done value.
                     object[] arrArgument = (object[])args.Argument;
                     SQLiteHelper sqLiteHelper_wrap = new SQLiteHelper();
-                    String[] arrFiled = { "is_done", "is_save","done_time" };
+                    String[] arrField = { "is_done", "is_save","done_time" };
                     // The "s" format is yyyy-MM-ddTHH:mm:ss. Sorting this text gives the same
                     // order as sorting by time, which the "order by done_time desc" queries rely
                     // on.
                     String[] arrValue = {arrArgument[1].ToString(),"0", DateTime.Now.ToString("s")};
-                    sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", arrArgument[0].ToString(), "=");
+                    sqLiteHelper_wrap.UpdateValues("wr_worklist", arrField, arrValue, "list_id", arrArgument[0].ToString(), "=");
 
                     sqLiteHelper_wrap.CloseConnection();
                     args.Result = true;
@@ -746,9 +746,9 @@ namespace NewWriter
                 // The argument holds the id, title and text taken when Save was clicked.
                 object[] arrArgument = (object[])args.Argument;
                 SQLiteHelper sqLiteHelper_wrap = new SQLiteHelper();
-                String[] arrFiled = { "title", "content","is_save" };
+                String[] arrField = { "title", "content","is_save" };
                 String[] arrValue = { (String)arrArgument[1], (String)arrArgument[2], "0" };
-                sqLiteHelper_wrap.UpdateValues("wr_worklist", arrFiled, arrValue, "list_id", arrArgument[0].ToString(), "=");
+                sqLiteHelper_wrap.UpdateValues("wr_worklist", arrField, arrValue, "list_id", arrArgument[0].ToString(), "=");
 
                 sqLiteHelper_wrap.CloseConnection();
                 args.Result = true;

@@ -31,7 +31,7 @@ namespace NewWriter
             {
                 string strRtfPath = System.Environment.CurrentDirectory + "\\template\\h_wps.rtf";
                 string strRtfContent = System.IO.File.ReadAllText(strRtfPath);
-                RtfUtil.LoadTFR_FromString(RtbHelp, strRtfContent);
+                RtfUtil.LoadRtf_FromString(RtbHelp, strRtfContent);
             }
             catch (Exception)
             {

@@ -14,7 +14,7 @@ namespace NewWriter
     /// </summary>
     public class RtfUtil
     {
-        public static void LoadTFR_FromString(RichTextBox rtb, string strRtf)
+        public static void LoadRtf_FromString(RichTextBox rtb, string strRtf)
         {
             using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(strRtf)))
             {
@@ -22,7 +22,7 @@ namespace NewWriter
             }
         }
 
-        public static void LoadTFR_FromFile(RichTextBox rtb, string strPath)
+        public static void LoadRtf_FromFile(RichTextBox rtb, string strPath)
         {
             using (FileStream fs = File.OpenRead(strPath))
             {
@@ -33,7 +33,7 @@ namespace NewWriter
         /// <summary>
         /// 纯文本显示为一个段落
         /// </summary>
-        public static void LoadTFR_FromString_Txt(RichTextBox rtb, string strText)
+        public static void LoadRtf_FromString_Txt(RichTextBox rtb, string strText)
         {
             rtb.Document.Blocks.Clear();
             rtb.Document.Blocks.Add(new Paragraph(new Run(strText)));
@@ -49,17 +49,17 @@ namespace NewWriter
             string strExtension = Path.GetExtension(strPath).ToLower();
             if (strExtension == ".txt")
             {
-                LoadTFR_FromString_Txt(rtb, File.ReadAllText(strPath));
+                LoadRtf_FromString_Txt(rtb, File.ReadAllText(strPath));
             }
             else if (strExtension == ".rtf")
             {
-                LoadTFR_FromFile(rtb, strPath);
+                LoadRtf_FromFile(rtb, strPath);
             }
             else
             {
                 string strRtf = Environment.CurrentDirectory + @"\cache\fw\00001.rtf";
                 FromWordToRtf(strPath, strRtf);
-                LoadTFR_FromFile(rtb, strRtf);
+                LoadRtf_FromFile(rtb, strRtf);
             }
         }
 

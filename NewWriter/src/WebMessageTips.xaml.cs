@@ -36,7 +36,7 @@ namespace NewWriter
                     if (nowCount == nowPos)
                     {
                         LbTitle.Content = webMessageItem.MsgTitle;
-                        RtfUtil.LoadTFR_FromString_Txt(RtbBody, webMessageItem.MsgBody);
+                        RtfUtil.LoadRtf_FromString_Txt(RtbBody, webMessageItem.MsgBody);
                         if (nowCount == webMessageItems.Count - 1)
                         {
                             BtnNext.Visibility = Visibility.Hidden;
