@@ -148,7 +148,7 @@ namespace NewWriter
         {
             if (tbTitle.Text.Length > 0)
             {
-                strTitle = tbTitle.Text.ToString();
+                strTitle = tbTitle.Text;
                 BtnStart.IsEnabled = true;
                 BtnClose.Visibility = Visibility.Collapsed;
 

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.Data;
-using System.Text;
 using System.Net;
 using System.IO;
 
@@ -129,8 +128,7 @@ namespace NewWriter
                         ++iiCount;
                         strStatus = "下载完成，开始处理范文包：--" + item.Name;
                         strStatus += "\r\n" + "正在插入第" + iiCount.ToString() + "篇-" + itemFanWen.Title;
-                        int iTemp=iiCount;
-                        worker.ReportProgress(iTemp);
+                        worker.ReportProgress(iiCount);
                       
                         String strContentRtf = "";
                         strContentRtf = ZipHelper.GZipCompressString(itemFanWen.ContentRtf);
@@ -168,11 +166,11 @@ namespace NewWriter
             using (Stream stream = new FileStream(path, FileMode.Create))
             {
                 byte[] bArr = new byte[1024];
-                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                int size = responseStream.Read(bArr, 0, bArr.Length);
                 while (size > 0)
                 {
                     stream.Write(bArr, 0, size);
-                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                    size = responseStream.Read(bArr, 0, bArr.Length);
                 }
             }
             return path;
@@ -211,7 +209,6 @@ namespace NewWriter
 
         private void ProgressChanged_Handler_GetSucaiPackage(object sender, ProgressChangedEventArgs args)
         {
-            int percent = args.ProgressPercentage;
             lbStatus.Content = strStatus;
         }
 
@@ -219,8 +216,7 @@ namespace NewWriter
         {
             CheckBox cb = sender as CheckBox;
             int tag = int.Parse(cb.Tag.ToString());
-            Boolean b=true;
-            if (cb.IsChecked == b)
+            if (cb.IsChecked == true)
             {
                 foreach (UpdateSucaiItem item in List_GetUpdate)
                 {

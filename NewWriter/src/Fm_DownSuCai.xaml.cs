@@ -218,7 +218,6 @@ namespace NewWriter
 
         private void ProgressChanged_Handler_GetSucaiPackage(object sender, ProgressChangedEventArgs args)
         {
-            int percent = args.ProgressPercentage;
             lbStatus.Content = strStatus;
             
         }
@@ -227,8 +226,7 @@ namespace NewWriter
         {
             CheckBox cb = sender as CheckBox;
             int tag = int.Parse(cb.Tag.ToString());
-            Boolean b = true;
-            if (cb.IsChecked == b)
+            if (cb.IsChecked == true)
             {
                 foreach (UpdateSucaiItem item in List_GetUpdate)
                 {

@@ -89,7 +89,6 @@ namespace NewWriter
                     {
                         string fileName_Temp = Environment.CurrentDirectory + @"\cache\fw\00003.rtf";
                         string fileName_Txt = Environment.CurrentDirectory + @"\cache\fw\00003.txt";
-                        string fileExtension = Path.GetExtension(t).ToLower();//拿到文件后缀
 
                         string content = "";
 
@@ -142,7 +141,6 @@ namespace NewWriter
 
         private void ProgressChanged_Handler_Upload(object sender, ProgressChangedEventArgs args)
         {
-            int progress = args.ProgressPercentage;
             //显示进度用的label
             lbFolder.Content = strStatus;
         }
@@ -184,11 +182,11 @@ namespace NewWriter
             try
             {
 
-                string title = Path.GetFileNameWithoutExtension(tbTitle.Text.ToString());//拿到文件名 Hua.doc拿到的是 Hua ；Hua.docx拿到的是 Hua
+                string title = Path.GetFileNameWithoutExtension(tbTitle.Text);//拿到文件名 Hua.doc拿到的是 Hua ；Hua.docx拿到的是 Hua
 
                 //拿到内容
                 TextRange tr = new TextRange(RtbContent.Document.ContentStart, RtbContent.Document.ContentEnd);
-                string text = tr.Text.ToString();
+                string text = tr.Text;
 
                 string strContent_Rtf = ZipHelper.GZipCompressString(
                 RtfUtil.SaveToString_Rtf(this.RtbContent));
@@ -239,7 +237,7 @@ namespace NewWriter
 
             if (tbTitle.Text.Length > 0)
             {
-                strTitle = tbTitle.Text.ToString();
+                strTitle = tbTitle.Text;
                 BtnStartFile.IsEnabled = true;
             } else
             {
@@ -304,8 +302,6 @@ namespace NewWriter
         public List<string> FindFile(string sSourcePath)
         {
             DirectoryInfo folder = new DirectoryInfo(sSourcePath);
-
-            string[] strPattern = { "*.doc", "*.docx" ,"*.txt","*.rtf"};
 
             DirectoryInfo[] SubDir = folder.GetDirectories();
 

@@ -338,7 +338,7 @@ namespace NewWriter
             try
             {
                 int tabSelectedIndex;
-                NowSearchWord = tbSearch.Text.ToString();
+                NowSearchWord = tbSearch.Text;
                 tabSelectedIndex = tabLeftSort.SelectedIndex;
 
                 if (tabSelectedIndex == 0)//本地素材

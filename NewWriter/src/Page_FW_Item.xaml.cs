@@ -78,9 +78,8 @@ namespace NewWriter
             try
             {
                 //先下载到本地，再从本地读 rtf
-                String path = System.Environment.CurrentDirectory + @"\cache\word\" + longFwId.ToString() + ".docx";
+                string strLocalWord = System.Environment.CurrentDirectory + @"\cache\word\" + longFwId.ToString() + ".docx";
                 rtf_path = System.Environment.CurrentDirectory + @"\cache\rtf\" + longFwId.ToString() + ".rtf";
-                string strLocalWord = path;
                 //是rtf，直接读，存储在本地
 
                 if (IsRtfUrl(strWordUrl))
@@ -214,7 +213,6 @@ namespace NewWriter
 
         private void ProgressChanged_Handler_Bind(object sender, ProgressChangedEventArgs args)
         {
-            int progress = args.ProgressPercentage;
         }
 
         private List<FanWenListItem> _fanWenLists = new List<FanWenListItem>();
@@ -293,11 +291,11 @@ namespace NewWriter
             using (Stream stream = new FileStream(path + ".tmp", FileMode.Create))
             {
                 byte[] bArr = new byte[1024];
-                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                int size = responseStream.Read(bArr, 0, bArr.Length);
                 while (size > 0)
                 {
                     stream.Write(bArr, 0, size);
-                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                    size = responseStream.Read(bArr, 0, bArr.Length);
                 }
             }
             File.Move(path + ".tmp", path);
@@ -388,8 +386,8 @@ namespace NewWriter
                 BtnSave.IsEnabled = false;
                 //取出RTF文本框的内容 存储到本地
                 TextRange textRange = new TextRange(RtbContent.Document.ContentStart, RtbContent.Document.ContentEnd);
-                strContentTxt = textRange.Text.ToString();
-                strTitle = TbTitle.Text.ToString();
+                strContentTxt = textRange.Text;
+                strTitle = TbTitle.Text;
                 // The same applies to the save worker, since RunWorkerAsync would throw while it
                 // is busy.
                 if (BgWorker_Save.IsBusy)

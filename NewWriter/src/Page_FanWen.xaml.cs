@@ -165,7 +165,7 @@ namespace NewWriter
             for (int i = 0; i < arrKeys.Length; i++)
             {
                 // Single quotes are doubled so a keyword stays inside its SQL string literal.
-                string strTemp = arrKeys[i].ToString().Replace("'", "''");
+                string strTemp = arrKeys[i].Replace("'", "''");
                 if (strTemp.Length > 0)
                 {
                     strTitle = strTitle + "and title like '%" + strTemp + "%' ";

@@ -53,7 +53,6 @@ namespace NewWriter
                         // Each call starts a new Word process. The field keeps only the most
                         // recent instance.
                         m_word = new Microsoft.Office.Interop.Word.Application();
-                        string strFile = Path.GetFileName(strFileName); // 文件名称
 
                         // The path is plain string concatenation, so strFileName must begin with a
                         // backslash. It resolves against the process's current directory, not the
@@ -96,7 +95,6 @@ namespace NewWriter
                         // Unlike the Word instance, the Excel application is not kept in a field
                         // after this method returns.
                         var excelApp = new Microsoft.Office.Interop.Excel.Application();
-                        string strFile = Path.GetFileName(strFileName); // 文件名称
 
                         // This follows the same path rule as the Word case: a leading backslash,
                         // relative to the current directory.

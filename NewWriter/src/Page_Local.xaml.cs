@@ -231,9 +231,6 @@ namespace NewWriter
                     default:
                         break;
                 }
-
-                MainWindow mainWindow = _parentWin;
-                Page_Web page_Web = mainWindow.page_Web;
             }
             catch (Exception)
             {
@@ -353,14 +350,13 @@ namespace NewWriter
             String[] arrSearch = strSearch.Split(Mychar);
             foreach (String strTemp in arrSearch)
             {
-                string strT = strTemp.ToString();
                 // Empty pieces from doubled or leading separators are skipped. An empty search
                 // therefore adds no filter and returns the newest MAX_LOCAL rows.
-                if (strT.Length > 0)
+                if (strTemp.Length > 0)
                 {
                     // Single quotes are doubled so a keyword cannot end the SQL string literal
                     // early.
-                    sql += "  and content like '%" + strT.Replace("'", "''") + "%' ";
+                    sql += "  and content like '%" + strTemp.Replace("'", "''") + "%' ";
                 }
             }
             // Rows come newest first (highest sc_id), capped at MAX_LOCAL.
@@ -470,10 +466,9 @@ namespace NewWriter
             String[] arrSearch = strSearch.Split(Mychar);
             foreach (String strTemp in arrSearch)
             {
-                string strT = strTemp.ToString();
-                if (strT.Length > 0)
+                if (strTemp.Length > 0)
                 {
-                    sql += "  and content like '%" + strT.Replace("'", "''") + "%' ";
+                    sql += "  and content like '%" + strTemp.Replace("'", "''") + "%' ";
                 }
             }
             sql += " order by sc_id desc limit " + CommonConfig.MAX_LOCAL.ToString();
@@ -773,9 +768,9 @@ namespace NewWriter
             {
                 Object dg = dataGrid.SelectedItem;
                 TextBlock tb = (TextBlock)dataGrid.Columns[1].GetCellContent(dg);
-                string strValue = tb.Text.ToString();
+                string strValue = tb.Text;
 
-                Clipboard.SetDataObject(strValue.ToString());
+                Clipboard.SetDataObject(strValue);
                 // The tip is shown for 1000 ms.
                 MessageTipsUtil.Show("已复制到剪贴板", 1000, false);
             }
@@ -959,7 +954,7 @@ namespace NewWriter
                 // Column 0 shows the 1-based Id. It is parsed back to an int and matched against
                 // the list to find the database key Sc_Id.
                 TextBlock tb = (TextBlock)dataGridCommon.Columns[0].GetCellContent(dg);
-                string strValue = tb.Text.ToString();
+                string strValue = tb.Text;
 
 
                 // If no Id matches, intScId_Delete keeps its previous value from an earlier

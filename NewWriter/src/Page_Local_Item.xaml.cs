@@ -103,10 +103,9 @@ namespace NewWriter
             String[] strSplits = strSearch.Split(charSplit);
             foreach (String item in strSplits)
             {
-                String tempItem = item.ToString();
-                if (tempItem.Length > 0)
+                if (item.Length > 0)
                 {
-                    strQuery += "  and content like '%" + tempItem.Replace("'", "''") + "%' ";
+                    strQuery += "  and content like '%" + item.Replace("'", "''") + "%' ";
                 }
             }
             // Newest rows (highest sc_id) come first, capped at MAX_LOCAL.
@@ -180,7 +179,7 @@ namespace NewWriter
             {
                 return;
             }
-            String strText = ((TextBlock)dgGrid.Columns[1].GetCellContent(item)).Text.ToString();
+            String strText = ((TextBlock)dgGrid.Columns[1].GetCellContent(item)).Text;
 
             System.Windows.Clipboard.SetDataObject(strText);
         }
@@ -202,7 +201,7 @@ namespace NewWriter
             }
             // The grid shows only the display Id, so it is mapped back to sc_id through the result
             // list. If no row matches, sc_id stays 0.
-            String strId = ((TextBlock)dgGrid.Columns[0].GetCellContent(item)).Text.ToString();
+            String strId = ((TextBlock)dgGrid.Columns[0].GetCellContent(item)).Text;
 
             int sc_id = 0;
             foreach (var item2 in dgSearchContents)

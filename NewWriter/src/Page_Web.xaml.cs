@@ -235,7 +235,7 @@ namespace NewWriter
                 DataGrid dataGrid = arrGrid[tabSort.SelectedIndex > 0 ? tabSort.SelectedIndex : 0];
                 Object dg = dataGrid.SelectedItem;
                 TextBlock tb = (TextBlock)dataGrid.Columns[1].GetCellContent(dg);
-                string strValue = tb.Text.ToString();
+                string strValue = tb.Text;
 
                 Clipboard.SetDataObject(strValue);
                 MessageTipsUtil.Show("已复制到剪贴板", 1000, false);

@@ -654,13 +654,13 @@ namespace NewWriter
         {
             try
             {
-                strTitle_Update = TbWorkList_Title.Text.ToString();
+                strTitle_Update = TbWorkList_Title.Text;
 
                 TextRange textRange;
                 // TextRange.Text over the whole document gives plain text, so any formatting typed
                 // into the box is lost on save.
                 textRange = new TextRange(this.RtbWorkList_Detail.Document.ContentStart, this.RtbWorkList_Detail.Document.ContentEnd);
-                strContent_Update = textRange.Text.ToString();
+                strContent_Update = textRange.Text;
                 // The document's text ends with the break of its last paragraph, which is not content.
                 if (strContent_Update.EndsWith("\r\n"))
                 {
