@@ -558,7 +558,6 @@ namespace NewWriter
                         args.Cancel = true;
                         break;
                     }
-                    #region （处理核心代码，在这里实现）
                     // A failed poll is swallowed so the loop keeps running and tries again after
                     // the sleep.
                     try
@@ -578,7 +577,6 @@ namespace NewWriter
                     catch (Exception ex)
                     {
                     }
-                    #endregion
                     // Sets how often the server is polled.
                     Thread.Sleep(CommonConfig.TIME_DIF_MSG);
                 }
